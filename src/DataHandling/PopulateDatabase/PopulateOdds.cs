@@ -1,0 +1,130 @@
+using System;
+using System.Linq;
+using NHibernate;
+using NHibernate.Linq;
+using System.IO;
+
+namespace FootballPredictions.DataHandling.PopulateDatabase
+{
+    /// <summary>
+    /// Reads a CSV whose header names columns as a bookmaker code followed by H, D or A; each row
+    /// fills or updates one odds record per bookmaker and match.
+    /// </summary>
+    public class PopulateOdds
+    {
+        public PopulateOdds()
+        {
+            var fileInfo = new FileInfo(Constants.TEXT_FILES + Constants.STAGE_ID + "/Odds/odds.csv");
+
+            var sr = new StreamReader(fileInfo.FullName);
+
+            using (var session = NHibernateConfig.OpenSession())
+            {
+                
+                var bookmakers = sr.ReadLine();
+                var split = bookmakers.Split(',');
+
+                var line = sr.ReadLine();
+
+                while(line != null)
+                {
+                    var split2 = line.Split(',');
+
+                    // Team names are stored with surrounding single quotes, so they are wrapped in
+                    // quotes for the comparison below.
+                    var homeTeam = split2[2];
+                    var awayTeam = split2[3];
+
+                    var matchId = session.Query<Mappings.Match>().ToList().Where(m => m.Stage.StageId == Constants.STAGE_ID && m.HomeTeam.Name.Equals("'" + homeTeam + "'") && m.AwayTeam.Name.Equals("'" + awayTeam + "'"));
+
+                    var count = 0;
+
+                    foreach (string s in split)
+                    {
+                        var s2 = s.ToCharArray();
+                        // Dropping the last header character leaves the bookmaker code; columns
+                        // that are not bookmakers give null and are skipped.
+                        var split3 = s.Substring(0, s.Length - 1);
+
+                        var bookmaker = session.Get<Mappings.Bookmaker>(split3);
+
+                        if (bookmaker != null)
+                        {
+                            Mappings.Odds odds;
+                            using (var transaction1 = session.BeginTransaction())
+                            {
+                                // Looks for an existing record first, so rerunning the import
+                                // updates odds instead of duplicating them; First() throws if no
+                                // match was found.
+                                var query = session.Query<Mappings.Odds>().ToList().Where(o => o.Match == matchId.First() && o.Bookmaker == bookmaker);
+                                if (query.Count() == 0)
+                                {
+                                    odds = new Mappings.Odds();
+                                    odds.Match = session.Get<Mappings.Match>(matchId.First().MatchId);
+                                    odds.Bookmaker = bookmaker;
+                                    session.Save(odds);
+                                    transaction1.Commit();
+                                }
+                                else
+                                {
+                                    odds = query.First();
+                                }
+                            }
+
+                            using (var transaction2 = session.BeginTransaction())
+                            {
+                                var updatedOdds = session.Get<Mappings.Odds>(odds.OddsId);
+
+                                var number = split2[count];
+                                if (s2.Last().Equals('H'))
+                                {
+                                    // An empty cell is stored as 0, which later makes the
+                                    // implied-probability division produce infinity.
+                                    if (number.Equals(""))
+                                    {
+                                        updatedOdds.HomeOdds = 0;
+                                    }
+                                    else
+                                    {
+                                        updatedOdds.HomeOdds = Convert.ToDouble(split2[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
+                                    }
+
+                                }
+                                else if (s2.Last().Equals('D'))
+                                {
+                                    if (number.Equals(""))
+                                    {
+                                        updatedOdds.DrawOdds = 0;
+                                    }
+                                    else
+                                    {
+                                        updatedOdds.DrawOdds = Convert.ToDouble(split2[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
+                                    }
+
+                                }
+                                else if (s2.Last().Equals('A'))
+                                {
+                                    if (number.Equals(""))
+                                    {
+                                        updatedOdds.AwayOdds = 0;
+                                    }
+                                    else
+                                    {
+                                        updatedOdds.AwayOdds = Convert.ToDouble(split2[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
+                                    }
+
+                                }
+
+                                session.Update(updatedOdds);
+                                transaction2.Commit();
+                            }
+                            
+                        }
+                        count++;
+                    }
+                    line = sr.ReadLine();
+                }
+            }
+        }
+    }
+}
