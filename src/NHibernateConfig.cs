@@ -45,10 +45,10 @@ namespace FootballPredictions
             configureNHibernate.DataBaseIntegration(
                 db =>
                 {
-                    // SQL Server Compact dialect and driver, so the database is a local file named
-                    // by the data source.
-                    db.Dialect<MsSqlCeDialect>();
-                    db.Driver<SqlServerCeDriver>();
+                    // SQLite dialect and driver, so the database is a local file named by the data
+                    // source.
+                    db.Dialect<SQLiteDialect>();
+                    db.Driver<SQLite20Driver>();
                     // Auto-quoting lets tables or columns named with SQL keywords be created and
                     // queried.
                     db.KeywordsAutoImport = Hbm2DDLKeyWords.AutoQuote;
@@ -80,6 +80,7 @@ namespace FootballPredictions
             mapper.AddMapping<PredictionMap>();
             mapper.AddMapping<BookmakerMap>();
             mapper.AddMapping<OddsMap>();
+            mapper.AddMapping<BettingStatsMap>();
             // A type registered with AddMapping but missing from this list gets no mapping, so
             // both lists must change together.
             HbmMapping hbmMapping = mapper.CompileMappingFor(new[]
@@ -96,7 +97,8 @@ namespace FootballPredictions
                                                                  typeof (Simulation),
                                                                  typeof (Prediction),
                                                                  typeof (Bookmaker),
-                                                                 typeof (Odds)
+                                                                 typeof (Odds),
+                                                                 typeof (BettingStats)
                                                              });
             return hbmMapping;
         }

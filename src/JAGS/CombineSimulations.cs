@@ -6,7 +6,6 @@ using MathNet.Numerics.Statistics;
 using FootballPredictions.Mappings;
 using NHibernate;
 using NHibernate.Linq;
-using FootballPredictions.DataHandling.WyScoutHandler;
 using Match = FootballPredictions.Mappings.Match;
 using TeamStrength = FootballPredictions.Mappings.TeamStrength;
 

@@ -1,5 +1,4 @@
 using SharpJags.Parsing;
-using SharpJags.Extensions;
 using SharpJags.Collections;
 
 namespace FootballPredictions.JAGS

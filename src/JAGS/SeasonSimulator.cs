@@ -1,22 +1,16 @@
 using System.Collections.Generic;
 using FootballPredictions.Mappings;
-using SharpJags;
 using SharpJags.Jags;
 using SharpJags.Models;
 using SharpJags.Parsing;
 using Match = FootballPredictions.Mappings.Match;
 
-using FootballPredictions.BenchMarks;
 
 using FootballPredictions.DataHandling;
 using FootballPredictions.DataHandling.JAGSOutputHandlers;
 using FootballPredictions.DataHandling.Plots;
-using FootballPredictions.DataHandling.WyScoutHandler;
-using FootballPredictions.Evaluation.EvaluationMethods;
 using FootballPredictions.Evaluation.Betting;
 using FootballPredictions.Evaluation.Betting.BettingStrategies;
-using FootballPredictions.Evaluation.Odds_Handling;
-using FootballPredictions.OddsHandling.Bookmaker;
 
 using MathNet.Numerics.Statistics;
 using NHibernate;
@@ -141,7 +135,7 @@ namespace FootballPredictions.JAGS
             if (Constants.GENERATE_RPS)
             {
                 // Ranked probability scores are produced for the simulation just saved.
-                new GenerateRPS(simulation);
+                new DataHandling.GenerateRPS(simulation);
             }
         }
     }

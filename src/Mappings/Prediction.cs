@@ -16,6 +16,9 @@ namespace FootballPredictions.Mappings
         public virtual double HomeProbability { get; set; }
         public virtual double DrawProbability { get; set; }
         public virtual double AwayProbability { get; set; }
+        public virtual double AmountBetted { get; set; }
+        public virtual Mappings.Odds OddsUsed { get; set; }
+        public virtual double ProfitWithOdds { get; set; }
         #endregion
     }
 }

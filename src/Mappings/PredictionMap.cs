@@ -13,6 +13,8 @@ namespace FootballPredictions.Mappings
             Property(x => x.HomeProbability);
             Property(x => x.DrawProbability);
             Property(x => x.AwayProbability);
+            Property(x => x.AmountBetted);
+            Property(x => x.ProfitWithOdds);
 
             // Every reference is required, and none cascades. The simulation, match, strengths and
             // result must already be saved before the prediction.
@@ -21,6 +23,8 @@ namespace FootballPredictions.Mappings
             ManyToOne(x => x.HomeStrength, m => { m.Cascade(Cascade.None); m.NotNullable(true); });
             ManyToOne(x => x.AwayStrength, m => { m.Cascade(Cascade.None); m.NotNullable(true); });
             ManyToOne(x => x.Result, m => { m.Cascade(Cascade.None); m.NotNullable(true); });
+            // Set only for predictions that got a stake.
+            ManyToOne(x => x.OddsUsed, m => m.Cascade(Cascade.None));
         }
         #endregion
     }

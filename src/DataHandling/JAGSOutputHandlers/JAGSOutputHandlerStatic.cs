@@ -6,7 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
-using System.Web.Hosting;
 using NHibernate;
 using NHibernate.Linq;
 

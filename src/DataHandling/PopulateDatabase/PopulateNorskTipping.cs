@@ -67,6 +67,8 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                 string[] teams = values[1].Split('-');
                 String homeTeam = teams[0].Substring(0, teams[0].Length - 1);
                 String awayTeam = teams[1].Substring(1);
+                // The date tells apart two meetings of the same teams in one stage.
+                DateTime date = DateTime.ParseExact(values[0], "dd.MM.yyyy", CultureInfo.InvariantCulture);
 
                 System.Collections.Generic.IEnumerable<Match> matches =
                     session.Query<Match>()
@@ -74,7 +76,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                            .Where(
                                m =>
                                    m.Stage.StageId == Constants.STAGE_ID && m.HomeTeam.Name.Equals("'" + homeTeam + "'") &&
-                                   m.AwayTeam.Name.Equals("'" + awayTeam + "'"));
+                                   m.AwayTeam.Name.Equals("'" + awayTeam + "'") && m.DateAndTime.Date == date);
 
 
                 // nb-NO parsing reads ',' as the decimal separator.

@@ -34,8 +34,10 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                     // quotes for the comparison below.
                     var homeTeam = split2[2];
                     var awayTeam = split2[3];
+                    // The date tells apart two meetings of the same teams in one stage.
+                    var date = DateTime.ParseExact(split2[1], "dd/MM/yy", System.Globalization.CultureInfo.InvariantCulture);
 
-                    var matchId = session.Query<Mappings.Match>().ToList().Where(m => m.Stage.StageId == Constants.STAGE_ID && m.HomeTeam.Name.Equals("'" + homeTeam + "'") && m.AwayTeam.Name.Equals("'" + awayTeam + "'"));
+                    var matchId = session.Query<Mappings.Match>().ToList().Where(m => m.Stage.StageId == Constants.STAGE_ID && m.HomeTeam.Name.Equals("'" + homeTeam + "'") && m.AwayTeam.Name.Equals("'" + awayTeam + "'") && m.DateAndTime.Date == date);
 
                     var count = 0;
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using FootballPredictions.Mappings;
 using System.Globalization;
+using Match = FootballPredictions.Mappings.Match;
 
 namespace FootballPredictions.DataHandling.PopulateDatabase
 {

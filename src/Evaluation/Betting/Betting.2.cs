@@ -10,38 +10,13 @@ namespace FootballPredictions.Evaluation.Betting
     /// Base class for the strategies: each subclass chooses stakes per prediction in BetOnIndex,
     /// and Bet() runs them all and then stores the totals.
     /// </summary>
-    public abstract class Betting
+    public abstract partial class Betting
     {
-        protected List<Prediction> Predictions { get; set; }
-
-        protected List<Bet> Bets { get; set; }
-
-        protected Bookmaker Bookmaker { get; set; }
-
         protected int SimulationNo { get; set; }
-
-        protected string BettingStrategy { get; set; }
 
         protected int NumberOfBets { get; set; }
 
-        protected double SafetyMargin { get; set; }
-
         public Betting() {}
-
-        public void Init(int simulationNo, string bookmakerId, double safetyMargin)
-        {
-            SimulationNo = simulationNo;
-            SafetyMargin = safetyMargin;
-
-            using (NHibernate.ISession session = NHibernateConfig.OpenSession())
-            {
-                // First() throws when no bookmaker has this id.
-                Bookmaker = (from b in session.Query<Bookmaker>() where b.BookmakerId == bookmakerId select b).ToList().First();
-                // The predictions are narrowed by both simulation and margin, so every margin
-                // tried forms its own run.
-                Predictions = (from p in session.Query<Prediction>() where p.Simulation.SimulationNo == simulationNo && p.SafetyMargin == safetyMargin select p).ToList();
-            }
-        }
 
         public void ClearBets()
         {
@@ -66,34 +41,6 @@ namespace FootballPredictions.Evaluation.Betting
             }
 
             TestStrategy();
-        }
-
-        /// <summary>
-        /// Implementations must call CalculateReturn exactly once per index, so that Bets stays
-        /// aligned with Predictions.
-        /// </summary>
-        public abstract void BetOnIndex(int i);
-
-        protected void CalculateReturn(char matchResult, Odds currentOdds, Prediction prediction, double[] betsPlaced)
-        {
-            double profit = 0;
-
-            if (matchResult == 'H')
-            {
-                // Only the stake on the actual result pays out. For example, a unit stake at odds
-                // 2.5 gives 2.5 - 1 = 1.5. A result other than H, D or A leaves profit at 0.
-                profit = betsPlaced[0] * currentOdds.HomeOdds - 1;
-            }
-            else if (matchResult == 'D')
-            {
-                profit = betsPlaced[1] * currentOdds.DrawOdds - 1;
-            }
-            else if (matchResult == 'A')
-            {
-                profit = betsPlaced[2] * currentOdds.AwayOdds - 1;
-            }
-
-            Bets.Add(new Bet { BetsPlaced = betsPlaced, Return = profit, Match = prediction.Match, Odds = currentOdds, Prediction = prediction });
         }
 
         private void TestStrategy()

@@ -12,7 +12,7 @@ namespace FootballPredictions.Evaluation.Betting
     /// Base for betting strategy back-tests. Subclasses set BettingStrategy and call Init, then
     /// BetOnIndex records one Bet per prediction.
     /// </summary>
-    public abstract class Betting
+    public abstract partial class Betting
     {
         public List<Bet> Bets = new List<Bet>();
         public List<Prediction> Predictions=new List<Prediction>();
@@ -31,6 +31,7 @@ namespace FootballPredictions.Evaluation.Betting
 
         public void Init(int simulationNo, string bookmakerId, double safetyMargin)
         {
+            SimulationNo = simulationNo;
             using (ISession session = NHibernateConfig.OpenSession())
             {
                 Simulation = session.Get<Simulation>(simulationNo);

@@ -5,7 +5,6 @@ using System.Web;
 using FootballPredictions.Mappings;
 using NHibernate;
 using NHibernate.Linq;
-using SharpJags.DataFormatters;
 using SharpJags.Jags;
 using SharpJags.Math;
 

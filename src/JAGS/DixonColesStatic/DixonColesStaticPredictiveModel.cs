@@ -3,7 +3,6 @@ using System.Linq;
 using FootballPredictions.Mappings;
 using NHibernate;
 using NHibernate.Linq;
-using SharpJags.DataFormatters;
 using SharpJags.Jags;
 using SharpJags.Math;
 

@@ -1,6 +1,5 @@
 using FootballPredictions.Mappings;
 using NHibernate.Linq;
-using SharpJags.DataFormatters;
 using SharpJags.Jags;
 using SharpJags.Math;
 using System;

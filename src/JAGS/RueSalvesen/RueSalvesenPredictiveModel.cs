@@ -4,7 +4,6 @@ using System.Linq;
 using FootballPredictions.Mappings;
 using System.Collections.Generic;
 using SharpJags.Jags;
-using SharpJags;
 using SharpJags.Math;
 using NHibernate.Linq;
 
@@ -186,7 +185,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 this.StartTime    = Matches.First().DateAndTime.Ticks;
 
                 // Counts how many matches each team has played
-                var gamesPlayed     = new DenseVector(NoTeams, 0.0);
+                var gamesPlayed     = new DenseVector(NoTeams);
 
                 // Add all data to matrices
                 int matchNo       = 0;

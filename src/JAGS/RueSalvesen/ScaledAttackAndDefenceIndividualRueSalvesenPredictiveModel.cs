@@ -472,5 +472,10 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
       return jagsData;
     }
+
+    public override JagsData GetModelPriors()
+    {
+      return null;
+    }
   }
 }

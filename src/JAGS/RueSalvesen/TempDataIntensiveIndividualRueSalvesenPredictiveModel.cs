@@ -6,10 +6,6 @@ using FootballPredictions.Mappings;
 using SharpJags.Math;
 using NHibernate.Linq;
 using SharpJags.Jags;
-using SharpJags.Distributions;
-using SharpJags.Parameters;
-using SharpJags.Functions;
-using SharpJags.Links;
 
 
 namespace FootballPredictions.JAGS.RueSalvesen {
@@ -405,6 +401,11 @@ namespace FootballPredictions.JAGS.RueSalvesen {
             // The full scale matrix is passed even though only matchNumber matches are sent.
             data.Add("scale", AttackScaleMx);
             return data;
+        }
+
+        public override JagsData GetModelPriors()
+        {
+            return null;
         }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using FootballPredictions.Shared;
 using System.Linq;
 using System.IO;
 
