@@ -43,7 +43,7 @@ namespace FootballPredictions
         public static double SAFETY_MARGIN = 0.0;
         public static double UNIT = 1.0;
         public static int SIMULATION_ID_TO_PLOT = 1;
-        public static DateTime START_DATE_FOR_PLOTS = new DateTime(2013, 7, 1);
+        public static DateTime START_DATE_FOR_PLOTS = new DateTime(2013, 11, 1);
         public static bool GENERATE_RPS = false;
 
         /// <summary>

@@ -68,9 +68,9 @@ namespace FootballPredictions.Evaluation
                     {
                         if (Convert.ToInt32(tokens[2]) == this.RoundNumber)
                         {
-                            // The number after the first space is taken as the count of chain
-                            // lines to skip; if no line matches, idx stays 0 and reading starts at
-                            // the top of the chain.
+                            // The number after the first space is the 1-based chain line where
+                            // this node's samples start; if no line matches, idx stays 0 and
+                            // reading starts at the top of the chain.
                             idx = Convert.ToInt32(lineValue.Split(' ')[1]);
                             break;
                         }
@@ -80,7 +80,7 @@ namespace FootballPredictions.Evaluation
             truthFile.Close();
 
             StreamReader codaChains = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA0chain1.txt");
-            for (int i = 0; i < idx; i++)
+            for (int i = 0; i < idx - 1; i++)
             {
                 codaChains.ReadLine();
             }
@@ -88,7 +88,7 @@ namespace FootballPredictions.Evaluation
             for (int i = 0; i < Constants.SAMPLES_AFTER_THINNING; i++)
             {
                 // Reads the third space-separated field of each line; the file must have
-                // SAMPLES_AFTER_THINNING lines after idx, or ReadLine returns null and the call
+                // SAMPLES_AFTER_THINNING lines from idx, or ReadLine returns null and the call
                 // throws.
                 Samples.Add(Convert.ToDouble((codaChains.ReadLine().Split(' '))[2], CultureInfo.GetCultureInfo("en-GB")));
             }

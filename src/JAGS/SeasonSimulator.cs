@@ -126,6 +126,9 @@ namespace FootballPredictions.JAGS
                     case BettingModel.Wallpapering:
                         new Wallpapering(Constants.SIMULATION_ID_TO_PLOT, Constants.BOOKMAKER_ID, Constants.SAFETY_MARGIN);
                         break;
+                    case BettingModel.Wallpapering2:
+                        new Wallpapering2(simulation.SimulationId, Constants.BOOKMAKER_ID, Constants.SAFETY_MARGIN);
+                        break;
                     case BettingModel.Kelly:
                         new Kelly(Constants.SIMULATION_ID_TO_PLOT, Constants.BOOKMAKER_ID, Constants.SAFETY_MARGIN);
                         break;

@@ -186,6 +186,12 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                 var index = MatchNumber - 1; //MatchNumber - 1
                 var homeIndex = teams.IndexOf(match.HomeTeam);
                 var awayIndex = teams.IndexOf(match.AwayTeam);
+                // Each team's round is the number of matches it played before this one.
+                for (int i = 0; i < index; i++)
+                {
+                    numberOfEntries[teams.IndexOf(matches[i].HomeTeam)]++;
+                    numberOfEntries[teams.IndexOf(matches[i].AwayTeam)]++;
+                }
 
                 object homeId;
                 object awayId;

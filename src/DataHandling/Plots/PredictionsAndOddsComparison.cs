@@ -73,7 +73,7 @@ namespace FootballPredictions.DataHandling.Plots
                 var predictionList = session.Query<Prediction>().ToList();
                 IEnumerable<Prediction> query = predictionList.Where(p => p.Simulation.SimulationId == simulationId);
 
-                this.Predictions = query.ToList();
+                this.Predictions = query.OrderBy(p => p.Match.DateAndTime).ToList();
                 // First() throws if the simulation has no predictions; the stage of the first
                 // prediction is assumed to hold for all of them.
                 this.StageId = query.First().Match.Stage.StageId;

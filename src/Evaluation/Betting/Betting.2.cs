@@ -86,6 +86,7 @@ namespace FootballPredictions.Evaluation.Betting
                 {
                     session.SaveOrUpdate(element.Prediction);
                 }
+                session.Flush();
             }
 
 

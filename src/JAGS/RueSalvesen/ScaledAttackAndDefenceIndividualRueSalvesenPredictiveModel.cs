@@ -74,7 +74,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
             foreach(TeamMatch tm in teamMatchQuery)
             {
-              if (t.Id == tm.Match.HomeTeam.TeamId || t.Id == tm.Match.AwayTeam.TeamId)
+              if (t.Id == tm.Team.TeamId)
               {
                 // Every team that played gets a flat 90 minutes, and teams not in the match keep 0
                 // for that row.
