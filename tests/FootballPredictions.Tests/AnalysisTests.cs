@@ -16,11 +16,13 @@ namespace FootballPredictions.Tests
     public class AnalysisTests
     {
         [Fact]
-        public void UpcomingFixturesAreAddedWithTheirLineUps()
+        public void UpcomingFixturesAreAddedWithTheirLineUpsAndPredicted()
         {
             TestData.Prepare();
 
             new PopulateUpcomingMatches();
+            Constants.SIMULATION_MODEL = SimulationModel.DataIntensiveScaledAttack;
+            Program.Main(new string[0]);
 
             using (ISession session = NHibernateConfig.OpenSession())
             {
@@ -31,6 +33,10 @@ namespace FootballPredictions.Tests
                 Assert.NotNull(session.Get<Match>(1078));
                 var lineUps = session.Query<ProbableLineUp>().Where(l => l.Match.MatchId == 1077).ToList();
                 Assert.Equal(new[] { 400, 100 }, lineUps.Select(l => l.Player1.PlayerId));
+                // The fixtures have line-ups but no TeamMatch, and the data-intensive model predicts them.
+                var predictions = session.Query<Prediction>().Where(p => p.Match.MatchId > 1076).ToList();
+                Assert.Equal(new[] { 1077, 1078 }, predictions.Select(p => p.Match.MatchId).OrderBy(id => id));
+                Assert.All(predictions, p => Assert.Equal(1.0, p.HomeProbability + p.DrawProbability + p.AwayProbability, 9));
             }
         }
 

@@ -423,6 +423,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
         /// <param name="teamMatch"></param>
         private void UpdateTeamIndividual(TeamMatch teamMatch)
         {
+            if (teamMatch == null) return; // an upcoming match has no TeamMatch and adds nothing
             //increment the TeamIndividual's individual stats using the passed in TeamMatch
             TeamDictionary[teamMatch.Team.TeamId].GoalsScoredSoFar += teamMatch.Goals;
             TeamDictionary[teamMatch.Team.TeamId].ScoringAttSoFar += teamMatch.TotalScoringAtt;
