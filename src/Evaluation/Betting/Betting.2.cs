@@ -24,7 +24,7 @@ namespace FootballPredictions.Evaluation.Betting
             {
                 // Only stats rows from the same strategy, simulation and margin are picked; the
                 // deletes happen with no transaction and no Flush.
-                var batch = (from b in session.Query<BettingStats>() where b.BettingStrategy == BettingStrategy && b.Simulation.SimulationNo == SimulationNo && b.SafetyMargin == SafetyMargin select b).ToList();
+                var batch = (from b in session.Query<BettingStats>() where b.BettingStrategy == BettingStrategy && b.Simulation.SimulationId == SimulationNo && b.SafetyMargin == SafetyMargin select b).ToList();
                 foreach (var item in batch)
                     session.Delete(item);
             }
