@@ -103,6 +103,11 @@ namespace FootballPredictions.Tests
                 Assert.Equal(staked.Count, stats.AmountInvestedList.Last());
                 Assert.All(staked, p => Assert.Equal("NT", p.OddsUsed.Bookmaker.BookmakerId));
             }
+
+            strategy.ClearBets();
+
+            using (ISession session = NHibernateConfig.OpenSession())
+                Assert.Empty(session.Query<BettingStats>().ToList());
         }
 
         [Fact]

@@ -22,11 +22,11 @@ namespace FootballPredictions.Evaluation.Betting
         {
             using (var session = NHibernateConfig.OpenSession())
             {
-                // Only stats rows from the same strategy, simulation and margin are picked; the
-                // deletes happen with no transaction and no Flush.
+                // Only stats rows from the same strategy, simulation and margin are picked.
                 var batch = (from b in session.Query<BettingStats>() where b.BettingStrategy == BettingStrategy && b.Simulation.SimulationId == SimulationNo && b.SafetyMargin == SafetyMargin select b).ToList();
                 foreach (var item in batch)
                     session.Delete(item);
+                session.Flush();
             }
         }
 
