@@ -49,7 +49,7 @@ namespace FootballPredictions.DataHandling
                 // parts depending on the branch.
                 fileNameSplit = fileName.Split('_');
                 fileString += fileNameSplit[3];
-                StreamReader Reader = new StreamReader(Constants.TEXT_FILES + "JAGS/RPS/" + fileName);
+                using StreamReader Reader = new StreamReader(Constants.TEXT_FILES + "JAGS/RPS/" + fileName);
 
                 string line = "";
 

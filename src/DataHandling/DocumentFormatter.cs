@@ -29,7 +29,7 @@ namespace FootballPredictions.DataHandling
             if(File.Exists(formattedDocument))
                 return formattedDocument;
 
-            StreamReader sr = new StreamReader(document.FullName);
+            using StreamReader sr = new StreamReader(document.FullName);
 
             string line;
             IList<string> fullText = new List<string>();

@@ -45,9 +45,8 @@ namespace FootballPredictions.DataHandling
             {
                 using (ITransaction transaction = session.BeginTransaction())
                 {
-                    // Matches by entity equality, so the simulation passed in must be one that
-                    // equals the loaded entities.
-                    IEnumerable<Prediction> predictions = session.Query<Prediction>().ToList().Where(p => p.Simulation == simulation);
+                    // Matches by id, so a simulation loaded in another session is found too.
+                    IEnumerable<Prediction> predictions = session.Query<Prediction>().ToList().Where(p => p.Simulation.SimulationId == simulation?.SimulationId);
                     List<Prediction> returnPredictions = new List<Prediction>();
                     foreach (Prediction p in predictions) {
                         returnPredictions.Add(p);
@@ -97,11 +96,11 @@ namespace FootballPredictions.DataHandling
                 foreach (double rps_ in rpss)
                 {
                     double rps = (double)rps_;
-                    // The first SIZE_OF_TRAINING_SET + 1 scores are skipped, so x starts at 1;
+                    // The first SIZE_OF_TRAINING_SET scores are skipped, so x starts at 1;
                     // e.g. with a training set of 100, score 101 is plotted at x = 1.
-                    if (iter > Constants.SIZE_OF_TRAINING_SET)
+                    if (iter >= Constants.SIZE_OF_TRAINING_SET)
                     {
-                        outFile.WriteLine("(" + (iter - Constants.SIZE_OF_TRAINING_SET) + "," +
+                        outFile.WriteLine("(" + (iter - Constants.SIZE_OF_TRAINING_SET + 1) + "," +
                            rps.ToString(CultureInfo.GetCultureInfo("en-GB")) + ")");
                     }
                     iter++;

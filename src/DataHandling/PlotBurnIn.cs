@@ -20,7 +20,7 @@ namespace FootballPredictions.DataHandling
         public void WriteSamplesToTex()
         {
 
-            StreamReader Reader = new StreamReader(Constants.TEXT_FILES + "JAGS/CODA0chain1.txt");
+            using StreamReader Reader = new StreamReader(Constants.TEXT_FILES + "JAGS/CODA0chain1.txt");
             double[] samples = new double[Constants.SAMPLE_COUNT / Constants.THINNING];
             // Fixed number of lines skipped, independent of Constants.BURN_IN used in the output
             // name.

@@ -44,9 +44,8 @@ namespace FootballPredictions.DataHandling
         public void Compare(string bookmakerID, int simulationId)
         {
             SetPredictionsBySimulationId(simulationId);
-            // OrderBy returns a new sequence and the result is dropped, so Predictions keeps the
-            // order it was loaded in.
-            Predictions.OrderBy(p => p.Match.DateAndTime);
+            // The plotted points follow match date, not the order the predictions were loaded in.
+            Predictions = Predictions.OrderBy(p => p.Match.DateAndTime).ToList();
             SetOddsByBookmakerId(bookmakerID, simulationId);
 
             //transform odds into probabilities.
@@ -92,7 +91,7 @@ namespace FootballPredictions.DataHandling
             {
                 // All predictions are loaded and filtered in memory, not in the database.
                 IEnumerable<Prediction> queryEnumerable =
-                    session.Query<Prediction>().ToList().Where(p
+                    session.Query<Prediction>().Fetch(p => p.Match).ToList().Where(p
                         => p.Simulation.SimulationId == simulationId);
                 // Copied into a list while the session is open, so the rows stay usable after it
                 // closes.

@@ -54,7 +54,7 @@ namespace FootballPredictions.Evaluation
         /// </summary>
         private void ReadCodaChain()
         {
-            StreamReader truthFile = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA0index.txt");
+            using StreamReader truthFile = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA0index.txt");
             String lineValue = "";
             int idx = 0;
             while ((lineValue = truthFile.ReadLine()) != null)
@@ -69,8 +69,7 @@ namespace FootballPredictions.Evaluation
                         if (Convert.ToInt32(tokens[2]) == this.RoundNumber)
                         {
                             // The number after the first space is the 1-based chain line where
-                            // this node's samples start; if no line matches, idx stays 0 and
-                            // reading starts at the top of the chain.
+                            // this node's samples start.
                             idx = Convert.ToInt32(lineValue.Split(' ')[1]);
                             break;
                         }
@@ -78,8 +77,10 @@ namespace FootballPredictions.Evaluation
                 }
             }
             truthFile.Close();
+            if (idx == 0)
+                throw new ArgumentException("No " + this.SampleType + "[" + this.TeamNumber + "," + this.RoundNumber + "] in the CODA index");
 
-            StreamReader codaChains = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA0chain1.txt");
+            using StreamReader codaChains = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA0chain1.txt");
             for (int i = 0; i < idx - 1; i++)
             {
                 codaChains.ReadLine();

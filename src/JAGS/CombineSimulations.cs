@@ -60,11 +60,10 @@ namespace FootballPredictions.JAGS
                     // Every prediction in the table is loaded on each pass and filtered in memory,
                     // so cost grows with the whole table, not with this run.
                     List<Prediction> innerList = session.Query<Prediction>().ToList();
-                    // Predictions are kept in the order the query returns them; averaging later
-                    // pairs them by position, so each run must list the same matches in the same
-                    // order.
+                    // Averaging later pairs the runs' predictions by position, so each run's list
+                    // is put in match order; each run must hold the same matches.
                     predictions = innerList.Where(p => p.Simulation.SimulationId == SimulationsToCombine[i]);
-                    allPredictions.Add(predictions.ToList());
+                    allPredictions.Add(predictions.OrderBy(p => p.Match.MatchId).ToList());
                 }
 
 

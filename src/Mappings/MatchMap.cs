@@ -14,11 +14,11 @@ namespace FootballPredictions.Mappings
             Property(x => x.HomeGoals);
             Property(x => x.AwayGoals);
             Property(x => x.Result);
-            // Deleting a match cascades a delete to its stage and both teams, which other matches
-            // may still reference.
-            ManyToOne(x => x.Stage, m => { m.Cascade(Cascade.DeleteOrphans); m.NotNullable(true); });
-            ManyToOne(x => x.HomeTeam, m => { m.Cascade(Cascade.Remove); m.NotNullable(true); });
-            ManyToOne(x => x.AwayTeam, m => { m.Cascade(Cascade.Remove); m.NotNullable(true); });
+            // Nothing cascades: deleting a match leaves its stage and both teams, which other
+            // matches still reference.
+            ManyToOne(x => x.Stage, m => { m.Cascade(Cascade.None); m.NotNullable(true); });
+            ManyToOne(x => x.HomeTeam, m => { m.Cascade(Cascade.None); m.NotNullable(true); });
+            ManyToOne(x => x.AwayTeam, m => { m.Cascade(Cascade.None); m.NotNullable(true); });
         }
         #endregion
     }

@@ -51,6 +51,8 @@ namespace FootballPredictions.Tests
             }
             // A stake on the winning outcome, a stake on a losing one and no stake all occur.
             Assert.Equal(new[] { "lost", "none", "won" }, outcomes.Distinct().OrderBy(o => o));
+            // Kelly stakes nothing where no outcome has an edge, as in match 1061, whose largest fraction is home's.
+            Assert.All(new Kelly(simulationId, "NT", 0.0).Bets, bet => Assert.True(bet.BetsPlaced.Min() >= 0));
         }
 
         [Fact]
@@ -78,7 +80,11 @@ namespace FootballPredictions.Tests
             Assert.Equal(rps.RPSs.Average(), rps.AvgRps, 9);
 
             new DataHandling.GenerateRPS(simulationId);
-            Assert.Contains("(0,", File.ReadAllText(Constants.TEXT_FILES + "JAGS/RPS/100_100_2_" + simulationId + "_output.tex"));
+            // One point for each of the 16 matches after the training set of 60, from x = 1.
+            string[] plotted = File.ReadAllLines(Constants.TEXT_FILES + "JAGS/RPS/100_100_2_" + simulationId + "_output.tex")
+                .SkipWhile(l => !l.StartsWith("\\addplot")).Skip(1).TakeWhile(l => l != "};").ToArray();
+            Assert.Equal(16, plotted.Length);
+            Assert.StartsWith("(1,", plotted[0]);
         }
 
         [Fact]
@@ -101,6 +107,8 @@ namespace FootballPredictions.Tests
                 List<Prediction> staked = session.Query<Prediction>().Where(p => p.AmountBetted > 0).ToList();
                 Assert.Equal(strategy.Bets.Count(b => b.BetsPlaced.Sum() > 0), staked.Count);
                 Assert.Equal(staked.Count, stats.AmountInvestedList.Last());
+                // The return is the profit in percent of the amount staked.
+                Assert.Equal(100 * strategy.Bets.Sum(b => b.BetsPlaced.Sum() * b.Return) / staked.Count, stats.ReturnList.Last().Value, 9);
                 Assert.All(staked, p => Assert.Equal("NT", p.OddsUsed.Bookmaker.BookmakerId));
             }
 
@@ -114,7 +122,7 @@ namespace FootballPredictions.Tests
         public void AccumulatedIncomePlotsTheRunningSumOfReturns()
         {
             TestData.Prepare();
-            int simulationId = TestData.StorePredictions("Fixed", 0.5, 0.3, 0.2);
+            int simulationId = TestData.StorePredictions("Fixed", 0.6, 0.2, 0.2);
             var strategy = new FixedBet(simulationId, "NT", 0.0);
 
             new AccumulatedIncome { Bets = strategy.Bets, SimulationName = "Fixed", Stage = 1, BettingStrategy = "FixedBet" }.Plot();
@@ -122,6 +130,9 @@ namespace FootballPredictions.Tests
             string[] lines = File.ReadAllLines(Constants.TEXT_FILES + "JAGS/Betting/Fixed_1_FixedBet_accumulatedIncome.tex");
             string total = strategy.Bets.Sum(b => b.Return).ToString(System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
             Assert.Contains("(16," + total + ")", lines);
+            // The first bet (match 1061) has no stake, so nothing is staked yet: 0 %, not NaN.
+            new AccumulatedIncomePercentage { Bets = strategy.Bets, SimulationName = "Fixed", Stage = 1, BettingStrategy = "FixedBet" }.Plot();
+            Assert.Contains("(1,0)", File.ReadAllLines(Constants.TEXT_FILES + "JAGS/Betting/Fixed_1_FixedBet_accumulatedIncomePercent.tex"));
         }
     }
 }

@@ -36,6 +36,8 @@ namespace FootballPredictions.Tests
                 Assert.Equal(76 * 22, session.Query<PlayerMatch>().Count());
                 Assert.Equal(152, session.Query<ProbableLineUp>().Count());
             }
+            // Every input file read by the import is closed again.
+            Assert.Empty(TestData.OpenFiles());
         }
 
         [Fact]

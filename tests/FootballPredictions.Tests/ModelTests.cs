@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using FootballPredictions.JAGS;
+using FootballPredictions.JAGS.DixonColesDynamic;
 using FootballPredictions.JAGS.RueSalvesen;
 using FootballPredictions.Mappings;
 using NHibernate;
@@ -36,6 +37,8 @@ namespace FootballPredictions.Tests
                 Assert.Equal(152, predictions.SelectMany(p => new[] { p.HomeStrength.TeamStrengthId, p.AwayStrength.TeamStrengthId }).Distinct().Count());
                 Assert.All(predictions, p => Assert.NotNull(p.Result));
             }
+            // The output handler closes the CODA files of every chain.
+            Assert.Empty(TestData.OpenFiles());
         }
 
         [Theory]
@@ -88,6 +91,61 @@ namespace FootballPredictions.Tests
                         .Skip(int.Parse(index[1]) - 1).Take(100).Sum(l => double.Parse(l.Split(' ')[2], CultureInfo.InvariantCulture));
                 }).Sum() / 200;
                 Assert.Equal(expected, predictions.Single(p => p.Match.MatchId == 1062).HomeStrength.Attack, 9);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the matches after the given one through the session, with the rows that refer to them.
+        /// </summary>
+        private static void DeleteMatchesAfter(int matchId)
+        {
+            using (ISession session = NHibernateConfig.OpenSession())
+            using (ITransaction transaction = session.BeginTransaction())
+            {
+                session.Query<PlayerMatch>().Where(pm => pm.TeamMatch.Match.MatchId > matchId).ToList().ForEach(session.Delete);
+                session.Query<TeamMatch>().Where(tm => tm.Match.MatchId > matchId).ToList().ForEach(session.Delete);
+                session.Query<ProbableLineUp>().Where(l => l.Match.MatchId > matchId).ToList().ForEach(session.Delete);
+                session.Query<Odds>().Where(o => o.Match.MatchId > matchId).ToList().ForEach(session.Delete);
+                session.Query<Match>().Where(m => m.MatchId > matchId).ToList().ForEach(session.Delete);
+                transaction.Commit();
+            }
+        }
+
+        [Fact]
+        public void AStageWithFewerOrUnevenRoundsIsModelled()
+        {
+            TestData.Prepare();
+
+            // Without the last round every team plays 37 rounds; deleting its matches leaves the stage and teams.
+            DeleteMatchesAfter(1074);
+            using (ISession session = NHibernateConfig.OpenSession())
+            {
+                Assert.Equal(4, session.Query<Team>().Count());
+                Assert.Equal(1, session.Query<Stage>().Count());
+            }
+            foreach (PredictiveModel model in new PredictiveModel[] { new RueSalvesenPredictiveModel(), new DixonColesDynamicPredictiveModel(),
+                         new IndividualDixonColesDynamicPredictiveModel(), new GoalScaledRueSalvesenPredictiveModel(), new DataIntensiveRueSalvesenPredictiveModel() })
+            {
+                Assert.Equal(37, model.NoRounds);
+                model.GetMatchSpecificJagsData(61);
+            }
+            Constants.SIMULATION_MODEL = SimulationModel.DixonColes;
+            Constants.SEASON_SIMULATION = false;
+            Constants.SIMULATION_END_MATCH = 61;
+            Program.Main(new string[0]);
+
+            // Without match 1074 two teams play 37 rounds and two 36.
+            DeleteMatchesAfter(1073);
+            Assert.Equal(37, new DataIntensiveRueSalvesenPredictiveModel().NoRounds);
+            Assert.Equal(37, new IndividualDixonColesDynamicPredictiveModel().NoRounds);
+            Constants.SIMULATION_MODEL = SimulationModel.RueSalvesen;
+            Constants.SEASON_SIMULATION = true;
+            Program.Main(new string[0]);
+
+            using (ISession session = NHibernateConfig.OpenSession())
+            {
+                Assert.Equal(1061, session.Query<Prediction>().Single(p => p.Simulation.Name == "DixonColesDynamicPredictiveModel").Match.MatchId);
+                Assert.Equal(73, session.Query<Prediction>().Count(p => p.Simulation.Name == "RueSalvesenPredictiveModel"));
             }
         }
 

@@ -103,6 +103,15 @@ namespace FootballPredictions.Tests
         }
 
         /// <summary>
+        /// The files under the data folder that this process still holds open, the database left out.
+        /// </summary>
+        public static string[] OpenFiles()
+        {
+            return Directory.GetFiles("/proc/self/fd").Select(fd => new FileInfo(fd).LinkTarget)
+                .Where(target => target != null && target.StartsWith(Constants.TEXT_FILES) && !target.Contains(".db")).ToArray();
+        }
+
+        /// <summary>
         /// Writes CODA index and chain files as JAGS does: one node, one file pair per chain.
         /// </summary>
         public static void WriteCoda(string node, params double[][] chains)

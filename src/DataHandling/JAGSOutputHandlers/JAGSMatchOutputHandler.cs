@@ -47,10 +47,10 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
             for (int i = 0; i < Constants.CHAINS; i++)
             {
                 //Streams to read text files
-                StreamReader indexStream = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + i + "index.txt");
+                using StreamReader indexStream = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + i + "index.txt");
                 // Only "chain1.txt" is read for each index file i; the chain data comes from the
                 // file pair CODA{i}.
-                StreamReader chainStream = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + i + "chain1.txt");
+                using StreamReader chainStream = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + i + "chain1.txt");
 
                 int[] homeArray = new int[SamplesAfterThinning];
                 int[] awayArray = new int[SamplesAfterThinning];

@@ -37,8 +37,8 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
             for (int chainIdx = 0; chainIdx < Constants.CHAINS; chainIdx++)
             {
 
-                StreamReader codaIndexReader = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + chainIdx + "index.txt");
-                StreamReader codaChain1Reader = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + chainIdx + "chain1.txt");
+                using StreamReader codaIndexReader = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + chainIdx + "index.txt");
+                using StreamReader codaChain1Reader = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + chainIdx + "chain1.txt");
 
                 int[] homeGoalSamples = new int[Constants.SAMPLE_COUNT];
                 int[] awayGoalSamples = new int[Constants.SAMPLE_COUNT];

@@ -43,8 +43,8 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
             {
 
                 // Each chain has its own index/chain pair, named by a zero-based chain number.
-                StreamReader codaIndexReader = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + chainIdx + "index.txt");
-                StreamReader codaChain1Reader = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + chainIdx + "chain1.txt");
+                using StreamReader codaIndexReader = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + chainIdx + "index.txt");
+                using StreamReader codaChain1Reader = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + chainIdx + "chain1.txt");
 
                 int[] homeGoalSamples = new int[Constants.SAMPLE_COUNT];
                 int[] awayGoalSamples = new int[Constants.SAMPLE_COUNT];

@@ -38,7 +38,7 @@ namespace FootballPredictions.DataHandling.Plots
             {
                 using (var transaction = session.BeginTransaction())
                 {
-                    var query = session.Query<Prediction>().ToList().Where(p => p.Simulation == simulation);
+                    var query = session.Query<Prediction>().ToList().Where(p => p.Simulation.SimulationId == simulation?.SimulationId);
                     var predictionList = new List<Prediction>();
 
                     foreach(var p in query)
@@ -77,10 +77,9 @@ namespace FootballPredictions.DataHandling.Plots
                     foreach(double d in RPSs)
                     {
                         // In season mode the matches in the training set are skipped and x
-                        // restarts at 1 for the first match after it; the > comparison also drops
-                        // the match at the boundary index itself.
-                        if(i > Constants.SIZE_OF_TRAINING_SET)
-                            writer.WriteLine("(" + (i-Constants.SIZE_OF_TRAINING_SET) + "," + d.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-GB")) + ")");
+                        // restarts at 1 for the first match after it.
+                        if(i >= Constants.SIZE_OF_TRAINING_SET)
+                            writer.WriteLine("(" + (i-Constants.SIZE_OF_TRAINING_SET + 1) + "," + d.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-GB")) + ")");
                         i++;
                     }
 

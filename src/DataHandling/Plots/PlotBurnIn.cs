@@ -8,7 +8,7 @@ namespace FootballPredictions.DataHandling.Plots
     {
         public void WriteSamplesToTex()
         {
-            var sr = new StreamReader(Constants.TEXT_FILES + "JAGS/CODA0chain1.txt");
+            using var sr = new StreamReader(Constants.TEXT_FILES + "JAGS/CODA0chain1.txt");
             // The sample count is reduced by the thinning; if THINNING does not divide
             // SAMPLE_COUNT the integer division rounds down.
             var samples = new double[Constants.SAMPLE_COUNT/Constants.THINNING]; //Divide by the thinning to get actual sample size

@@ -41,7 +41,7 @@ namespace FootballPredictions.DataHandling.Plots
             for (int i = 0; i < Constants.CHAINS; i++)
             {
                 _samples.Add(new List<double>());
-                var file =
+                using var file =
                     new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + i +
                                      "index.txt");
                 string line = "";
@@ -65,13 +65,14 @@ namespace FootballPredictions.DataHandling.Plots
                 }
 
                 file.Close();
+                if (codaIndex == 0)
+                    throw new ArgumentException("No " + _sampleType + "[" + _teamNumber + "," + _roundNumber + "] in the CODA index");
 
-                var file2 =
+                using var file2 =
                     new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + i +
                                      "chain1.txt");
 
-                // Skips codaIndex - 1 lines so the next read is line codaIndex. If no index line
-                // matched, codaIndex stays 0 and reading starts at the top of the file.
+                // Skips codaIndex - 1 lines so the next read is line codaIndex.
                 for (int k = 0; k < codaIndex - 1; k++)
                 {
                     file2.ReadLine();
@@ -151,9 +152,9 @@ namespace FootballPredictions.DataHandling.Plots
                              "\\label{fig:<enter label here>}\n" +
                              "\\end{figure}";
 
-            // This path does not vary by variable, so each call overwrites the previous
-            // distribution plot.
-            using (StreamWriter file = new StreamWriter(Constants.TEXT_FILES + "JAGS/distributionPlot.tex"))
+            // Named like the monitor plot, so plots of other variables do not overwrite it.
+            using (StreamWriter file = new StreamWriter(Constants.TEXT_FILES + "JAGS/distributionPlot_" + Constants.SAMPLE_COUNT +
+                                                "_" + Constants.THINNING + "_" + _teamNumber + "_" + _roundNumber + "_" + _sampleType + ".tex"))
             {
                 file.Write(beginText + plotText + endText);
             }

@@ -40,7 +40,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
         public void PopulateOddsFromNorskTipping(ISession session)
         {
             var file = new FileInfo(Constants.TEXT_FILES + Constants.STAGE_ID + "/Odds/langoddsenOdds.csv");
-            var reader = new StreamReader(file.FullName);
+            using var reader = new StreamReader(file.FullName);
 
             // The first line is a header and is dropped.
             String line = reader.ReadLine();

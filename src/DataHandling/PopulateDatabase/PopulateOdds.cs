@@ -16,7 +16,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
         {
             var fileInfo = new FileInfo(Constants.TEXT_FILES + Constants.STAGE_ID + "/Odds/odds.csv");
 
-            var sr = new StreamReader(fileInfo.FullName);
+            using var sr = new StreamReader(fileInfo.FullName);
 
             using (var session = NHibernateConfig.OpenSession())
             {

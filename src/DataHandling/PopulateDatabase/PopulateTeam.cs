@@ -10,7 +10,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
         public PopulateTeam()
         {
             //Construct filepath to match file
-            var sr = new StreamReader(Constants.TEXT_FILES + Constants.STAGE_ID + "/legacy-matches.csv");
+            using var sr = new StreamReader(Constants.TEXT_FILES + Constants.STAGE_ID + "/legacy-matches.csv");
 
             string line;
             string[] split;

@@ -39,7 +39,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
             foreach (var currentFile in rawFiles)
             {
                 DocumentFormatter formatter = new DocumentFormatter();
-                StreamReader produer = new StreamReader(formatter.FormatMatchDocument(currentFile));
+                using StreamReader produer = new StreamReader(formatter.FormatMatchDocument(currentFile));
                 // The match id is every digit of the file name joined together, for example
                 // "match_1234.txt" gives 1234; digits elsewhere in the name become part of the id,
                 // and a name with no digits makes Convert.ToInt32 throw on the empty string.

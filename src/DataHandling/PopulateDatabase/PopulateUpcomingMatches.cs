@@ -20,7 +20,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
             // Each line is expected to have: [0] match id, [1] home team id, [2] away team id, [5]
             // date as dd/MM/yy, and [6..27] twenty-two player ids, the first 11 for home and the
             // next 11 for away. Fields [3] and [4] are not read.
-            var file = new StreamReader(
+            using var file = new StreamReader(
                 Constants.TEXT_FILES + Constants.STAGE_ID + "/upcomingFixtures.csv");
 
             using (ISession session = NHibernateConfig.OpenSession())

@@ -59,9 +59,10 @@ namespace FootballPredictions.Evaluation.Betting
                 // home win, this adds 1.5.
                 bankroll += bets.Sum() * element.Return;
                 amountInvested += bets.Sum();
-                // Operator precedence makes this bankroll/amountInvested minus 100; amountInvested
-                // is 0 until the first stake is placed, so the ratio can be NaN or infinite.
-                return_ = (bankroll / amountInvested) - 1 * 100;
+                // The bankroll is the profit so far, so this is the return in percent of the amount
+                // invested; amountInvested is 0 until the first stake is placed, and the ratio is
+                // NaN until then.
+                return_ = (bankroll / amountInvested) * 100;
                 bankrollList.Add(bankroll);
                 investedList.Add(amountInvested);
                 returnList.Add(return_);

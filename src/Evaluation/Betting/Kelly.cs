@@ -40,8 +40,7 @@ namespace FootballPredictions.Evaluation.Betting
                     };
 
                 // Kelly fraction scaled by UNIT: with UNIT 1, p 0.5 and odds 3, (0.5*3-1)/2 =
-                // 0.25. A negative result means no edge and stays negative unless the step below
-                // zeroes it.
+                // 0.25. A negative result means no edge, and the step below zeroes it.
                 placedBets[0] = Constants.UNIT*
                                             (p.HomeProbability*(odds.HomeOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/
                                             (odds.HomeOdds*Constants.UNIT - Constants.UNIT);
@@ -52,9 +51,10 @@ namespace FootballPredictions.Evaluation.Betting
                                             (p.AwayProbability*(odds.AwayOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/
                                             (odds.AwayOdds*Constants.UNIT - Constants.UNIT);
 
-                // Only the largest stake is kept; the lines run in order, so later ones compare
-                // against already zeroed values, and on a tie no outcome keeps its stake.
-                placedBets[0] = placedBets[0] > Math.Max(placedBets[1], placedBets[2]) ? placedBets[0] : 0;
+                // Only the largest stake is kept, and only if it is positive; the lines run in
+                // order, so later ones compare against already zeroed values, and on a tie the
+                // later outcome keeps its stake.
+                placedBets[0] = placedBets[0] > Math.Max(Math.Max(placedBets[1], placedBets[2]), 0) ? placedBets[0] : 0;
                 placedBets[1] = placedBets[1] > Math.Max(placedBets[0], placedBets[2]) ? placedBets[1] : 0;
                 placedBets[2] = placedBets[2] > Math.Max(placedBets[0], placedBets[1]) ? placedBets[2] : 0;
 

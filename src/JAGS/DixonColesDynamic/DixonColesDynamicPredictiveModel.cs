@@ -55,9 +55,9 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
                     }
                     NoTeams = Teams.Count();
                     NoMatches = allMatches.Count();
-                    // Assumes a double round robin: 20 teams and 380 matches give 380 / 20 × 2 =
-                    // 38 rounds per team.
-                    NoRounds = (int)((NoMatches / (double)NoTeams) * 2);  // Everyone plays in each other twice
+                    // The most matches any team plays: in a double round robin, 20 teams and 380
+                    // matches give 38 rounds per team.
+                    NoRounds = Teams.Max(t => allMatches.Count(m => m.HomeTeam == t || m.AwayTeam == t));
 
                     //Matrices
                     TeamMx = new double[NoMatches, 2];
@@ -112,9 +112,8 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             // model: the results of all matches up to the given match,
             // with the result of that match left unobserved.
             Matrix<double> goalsScored = new double[matchNumber, 2];
-            // Fixed at 38 rounds rather than NoRounds, so a season with more or fewer rounds per
-            // team does not fit these matrices.
-            int newNoRounds = 38;
+            // The stage's own number of rounds, as in the season data.
+            int newNoRounds = NoRounds;
             Matrix<double> teamMXNEW = new double[matchNumber, 2];
             Matrix<double> roundMXNEW = new double[matchNumber, 2];
             Matrix<double> scheduleMXNEW = new double[matchNumber, 4];

@@ -81,9 +81,9 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
 
                 NoTeams = Teams.Count();
                 NoMatches = matches.Count();
-                // Each round has NoTeams/2 matches, so rounds = matches / teams * 2; e.g. 380
-                // matches and 20 teams give 38 rounds. With no teams this divides by zero.
-                NoRounds = (int)(NoMatches / (double)NoTeams * 2);
+                // The most matches any team plays, so every team's rounds fit; e.g. 380 matches
+                // of 20 teams playing each other twice give 38 rounds.
+                NoRounds = Teams.Max(t => matches.Count(m => m.HomeTeam == t || m.AwayTeam == t));
 
                 var playerMatches = session.Query<PlayerMatch>().ToList().Where(pm => pm.TeamMatch.Match.Stage.StageId == Constants.STAGE_ID);
 
@@ -195,7 +195,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
                     // added, so the match's own goals never feed its own scale.
                     homeTeamAttack = CalculateLineupAttackContribution(ProbableHomeLineups[match], curMatch);
                 }
-                else
+                else if (homePlayerMatches.Count > 10)
                 {
                     homeTeamAttack = CalculateLineupAttackContribution(new ProbableLineUp()
                     {
@@ -218,7 +218,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
                 {
                     awayTeamAttack = CalculateLineupAttackContribution(ProbableAwayLineups[match], curMatch);
                 }
-                else
+                else if (awayPlayerMatches.Count > 10)
                 {
                     awayTeamAttack = CalculateLineupAttackContribution(new ProbableLineUp()
                     {
@@ -360,9 +360,8 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
             Matrix<double> goalsScored = new double[matchNumber, 2];
-            // Rounds are fixed at 38 here, not NoRounds; this copy reads SortedGameMx columns 0 to
-            // 37 and fails if it has fewer.
-            var gameMatrixLength = 38;
+            // The stage's own number of rounds, so the copy reads every SortedGameMx column.
+            var gameMatrixLength = NoRounds;
 
             Matrix<double> teams = new double[matchNumber, 2];
             Matrix<double> round = new double[matchNumber, 2];

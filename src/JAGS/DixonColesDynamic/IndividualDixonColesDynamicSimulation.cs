@@ -4,8 +4,8 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
 {
     /// <summary>
     /// The model text reads noGames, schedule, sortedGame and a scale indexed [round, team]. The
-    /// predictive model passed to Initialize must supply data under those names, and the attack
-    /// scaling only works if scale holds no zeros, because it enters through log(scale).
+    /// predictive model passed to Initialize must supply data under those names, and scale
+    /// multiplies each team's attack before the normalisation, so it must hold no zeros.
     /// </summary>
     public class IndividualDixonColesDynamicSimulation : SeasonSimulator
     {
@@ -54,23 +54,23 @@ model {
        # First timestep
        unscaledDefence[i, sortedGame[1,i]] ~ dunif(0, 1)
        firstUnscaledAttack[i, sortedGame[1,i]] ~ dunif(0, 1)
-       unscaledAttack[i,sortedGame[1,i]] <- firstUnscaledAttack[i, sortedGame[1,i]]
+       unscaledAttack[i,sortedGame[1,i]] <- firstUnscaledAttack[i, sortedGame[1,i]] * scale[1, i]
 
        # ... and the looping
        for (t in 2:noRounds) {
             unscaledDefence[i,sortedGame[t,i]] ~ dnorm(unscaledDefence[i,sortedGame[t-1,i]], 1)
             firstUnscaledAttack[i,sortedGame[t,i]] ~ dnorm(firstUnscaledAttack[i,sortedGame[t-1,i]], 1)
-            unscaledAttack[i,sortedGame[t,i]] <- firstUnscaledAttack[i,sortedGame[t,i]]
+            unscaledAttack[i,sortedGame[t,i]] <- firstUnscaledAttack[i,sortedGame[t,i]] * scale[t, i]
        }
     }
     #Cannot take the sum of a row or column (at least could not find anything on how to do that,
     #Instead, we make a temp variable which at each point is the sum of all teams' unscaled abilities up to that point
     for(t in 1:noRounds){
         tempDefence[1, t] <- unscaledDefence[1, sortedGame[t, 1]]
-        tempAttack[1, t] <- unscaledAttack[1, sortedGame[t, 1]] + log(scale[t, 1])
+        tempAttack[1, t] <- unscaledAttack[1, sortedGame[t, 1]]
         for(i in 2:noTeams){
             tempDefence[i, t] <- unscaledDefence[i, sortedGame[t, i]] + tempDefence[i-1, t]
-            tempAttack[i, t] <- unscaledAttack[i, sortedGame[t, i]] + tempAttack[i-1, t] + log(scale[t, i])
+            tempAttack[i, t] <- unscaledAttack[i, sortedGame[t, i]] + tempAttack[i-1, t]
         }
     }
     for ( i in 1:noTeams){

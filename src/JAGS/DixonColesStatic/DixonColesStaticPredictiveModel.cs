@@ -72,7 +72,7 @@ namespace FootballPredictions.JAGS.DixonColesStatic
                 RoundMx[count, 0] = roundCounter[homeTeamIndex];
                 RoundMx[count, 1] = roundCounter[awayTeamIndex];
                 //if we are modelling older season, we should not be allowed to include data from 'future'
-                if(count > Constants.SIZE_OF_TRAINING_SET)
+                if(count >= Constants.SIZE_OF_TRAINING_SET)
                 {
                     GoalMx[count, 0] = double.NaN;
                     GoalMx[count, 1] = double.NaN;

@@ -79,10 +79,9 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
                 this.NoTeams = Teams.Count();
                 this.NoMatches = s1Matches.Count();
-                // Two appearances per team per round: matches = teams × rounds / 2, so rounds =
-                // matches / teams × 2. With 20 teams and 380 matches this gives 38. The division
-                // is in double, and the cast truncates any remainder.
-                this.NoRounds = (int)(((double)this.NoMatches / (double)this.NoTeams) * 2);
+                // The most matches any team plays, so every team's rounds fit. With 20 teams
+                // playing each other twice in 380 matches this gives 38.
+                this.NoRounds = Teams.Max(t => s1Matches.Count(m => m.HomeTeam == t || m.AwayTeam == t));
 
                 s1TeamMatches = session.Query<TeamMatch>().ToList()
                     .Where(tm => tm.Match.Stage.StageId == Constants.STAGE_ID);
@@ -207,7 +206,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
                     homeLineupAttackContribution = CalculateLineupAttackContribution(ProbableHomeLineups[match], matchCount);
                     homeLineupDefenceContribution = CalculateLineupDefenceContribution(ProbableHomeLineups[match], matchCount); 
                 }
-                else // come up with a probable line up
+                else if (homePlayersInvolved.Count > 10) // come up with a probable line up
                 {
                     // Without a submitted line-up, the eleven players who played the most minutes
                     // in this match stand in. The list must already be sorted by minutes, in
@@ -222,7 +221,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
                     awayLineupAttackContribution = CalculateLineupAttackContribution(ProbableAwayLineups[match], matchCount);
                     awayLineupDefenceContribution = CalculateLineupDefenceContribution(ProbableAwayLineups[match], matchCount);
                 }
-                else
+                else if (awayPlayersInvolved.Count > 10)
                 {
                     ProbableLineUp alternativeAwayTeamLineUp = GetAlterantiveLineUp(awayPlayersInvolved, match, match.AwayTeam);
                     awayLineupAttackContribution = CalculateLineupAttackContribution(alternativeAwayTeamLineUp, matchCount);
@@ -400,9 +399,9 @@ namespace FootballPredictions.JAGS.RueSalvesen
             PlayerDictionary[playerMatch.Player.PlayerId].GoalsScoredSoFar += playerMatch.Goals;
             PlayerDictionary[playerMatch.Player.PlayerId].ScoringAttSoFar += playerMatch.TotalScoringAtt;
             PlayerDictionary[playerMatch.Player.PlayerId].OnTargetScoringAttSoFar += playerMatch.OntargetScoringAtt;
-            // Integer division: accurate / total is 0 unless every pass was accurate. Max(1, …)
-            // keeps a player with no passes from dividing by zero.
-            PlayerDictionary[playerMatch.Player.PlayerId].PassingAccuracySoFar += (playerMatch.AccuratePass / Math.Max(1, playerMatch.TotalPass));
+            // The share of accurate passes in this match. Max(1, …) keeps a player with no passes
+            // from dividing by zero.
+            PlayerDictionary[playerMatch.Player.PlayerId].PassingAccuracySoFar += ((double)playerMatch.AccuratePass / Math.Max(1, playerMatch.TotalPass));
             PlayerDictionary[playerMatch.Player.PlayerId].TotalThroughBallSoFar += playerMatch.TotalThroughBall;
             PlayerDictionary[playerMatch.Player.PlayerId].DribblesSoFar += playerMatch.WonContest;
             PlayerDictionary[playerMatch.Player.PlayerId].TotalAttAssist += playerMatch.TotalAttAssist;
@@ -428,7 +427,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
             TeamDictionary[teamMatch.Team.TeamId].GoalsScoredSoFar += teamMatch.Goals;
             TeamDictionary[teamMatch.Team.TeamId].ScoringAttSoFar += teamMatch.TotalScoringAtt;
             TeamDictionary[teamMatch.Team.TeamId].OnTargetScoringAttSoFar += teamMatch.OntargetScoringAtt;
-            TeamDictionary[teamMatch.Team.TeamId].PassingAccuracySoFar += (teamMatch.AccuratePass / Math.Max(1, teamMatch.TotalPass));
+            TeamDictionary[teamMatch.Team.TeamId].PassingAccuracySoFar += ((double)teamMatch.AccuratePass / Math.Max(1, teamMatch.TotalPass));
             TeamDictionary[teamMatch.Team.TeamId].TotalThroughBallSoFar += teamMatch.TotalThroughBall;
             TeamDictionary[teamMatch.Team.TeamId].DribblesSoFar += teamMatch.WonContest;
             TeamDictionary[teamMatch.Team.TeamId].TotalAttAssist += teamMatch.TotalAttAssist;
@@ -455,8 +454,8 @@ namespace FootballPredictions.JAGS.RueSalvesen
         /// <returns></returns>
         private ProbableLineUp GetAlterantiveLineUp(List<PlayerMatch> playersInvolved, Match match, Team team)
         {
-            // Needs at least eleven player entries for the team in this match; fewer throws an
-            // index error.
+            // Needs at least eleven player entries for the team in this match; the callers check
+            // this.
             ProbableLineUp lineup = new ProbableLineUp()
             {
                 Player1 = playersInvolved[0].Player,
@@ -479,9 +478,9 @@ namespace FootballPredictions.JAGS.RueSalvesen
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
             
-            // A local 38 shadows the NoRounds field for this method. DayMx is copied for 38
-            // columns, so the field's NoRounds must be at least 38 or the copy runs past the end.
-            int NoRounds = 38;
+            // A local copy of the NoRounds field for this method; DayMx is copied for all its
+            // columns.
+            int NoRounds = this.NoRounds;
             var GoalMx = (Matrix<double>)new double[matchNumber, 2];
             var TeamMx = (Matrix<double>)new double[matchNumber, 2];
             var DayMx = (Matrix<double>)new double[NoTeams, NoRounds];

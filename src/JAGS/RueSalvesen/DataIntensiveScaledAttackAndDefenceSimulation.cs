@@ -11,10 +11,10 @@ namespace FootballPredictions.JAGS.RueSalvesen
             // ModelDefinitionName is the name the model is registered under. It must differ from
             // the attack-only model, whose model text differs.
             ModelDefinitionName = "DataIntensiveRueSalvesenAttDefScale";
-            // In the model, the precision of each step from one round to the next is abs(days gap)
-            // / tau * precision. So a long gap gives a small precision and lets strength drift
-            // more. Example: a 7 day gap with tau 10 and precision 100 gives precision 70. Two
-            // rounds on the same day give precision 0, which is an improper normal. A scale value
+            // In the model, the precision of each step from one round to the next is precision /
+            // (1 + abs(days gap) / tau). So a long gap gives a small precision and lets strength
+            // drift more. Example: a 7 day gap with tau 10 and precision 100 gives precision 58.8.
+            // Two rounds on the same day keep precision itself. A scale value
             // of zero or less makes log undefined, so ascale and dscale must be positive.
             ModelDefinitionDefinition = @"### DataIntensiveRueSalvesenAttDefScale
                 #############################################################################################################
@@ -49,14 +49,14 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 			unscaledattack[t, s] 	~ dnorm(
                 						unscaledattack[t, (s-1)], 
                 						(
-                							((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                							precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 						)
                 					)
                 			
                 			unscaleddefence[t, s] 	~ dnorm(
                 						unscaleddefence[t, (s-1)], 
                 						(
-                							((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                							precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 						)
                 					)
                             attack[t, s] <- unscaledattack[t, s] + log( ascale[s, t] )

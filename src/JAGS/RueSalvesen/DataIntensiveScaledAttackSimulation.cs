@@ -12,12 +12,12 @@ namespace FootballPredictions.JAGS.RueSalvesen
             ModelDefinitionName = "DataIntensiveRueSalvesenV2";
             // Attack steps from the previous round's unscaledattack, so the scale shift of one
             // round does not carry into the next. Example: with ascale 2, log(2) = 0.69 is added
-            // only to that round's attack. The step precision grows with the day gap between a
-            // team's rounds, so equal days give precision 0. ascale must be positive for log to be
-            // defined. Matches index team, round and goalsScored as [side, i], with row 1 for home
-            // and row 2 for away, despite the [i, side] notation in the parameter notes. gamma is
-            // limited to [0, 0.1], so the underdog adjustment to the log rate is at most a tenth
-            // of delta.
+            // only to that round's attack. The step precision falls as the day gap between a
+            // team's rounds grows, and equal days keep precision itself. ascale must be positive
+            // for log to be defined. Matches index team, round and goalsScored as [side, i], with
+            // row 1 for home and row 2 for away, despite the [i, side] notation in the parameter
+            // notes. gamma is limited to [0, 0.1], so the underdog adjustment to the log rate is
+            // at most a tenth of delta.
             ModelDefinitionDefinition = @"### DataIntensiveRueSalvesenV2
                 #############################################################################################################
                 
@@ -50,14 +50,14 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 			unscaledattack[t, s] 	~ dnorm(
                 						unscaledattack[t, (s-1)], 
                 						(
-                							((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                							precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 						)
                 					)
                 			
                 			defence[t, s] 	~ dnorm(
                 						defence[t, (s-1)], 
                 						(
-                							((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                							precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 						)
                 					)
                             attack[t, s] <- unscaledattack[t, s] + log( ascale[s, t] )

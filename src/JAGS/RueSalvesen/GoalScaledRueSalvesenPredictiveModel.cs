@@ -57,10 +57,9 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
                 NoTeams = Teams.Count();
                 NoMatches = matches.Count();
-                // Each match involves two teams, so each team plays 2 × matches / teams rounds.
-                // For example, 380 matches and 20 teams give 38 rounds. The integer cast truncates
-                // an uneven schedule.
-                NoRounds = (int)(((double)NoMatches / (double)NoTeams) * 2);
+                // The most matches any team plays, so an uneven schedule fits too. For example,
+                // 380 matches of 20 teams playing each other twice give 38 rounds.
+                NoRounds = Teams.Max(t => matches.Count(m => m.HomeTeam == t || m.AwayTeam == t));
 
                 IEnumerable<PlayerMatch> playerMatches = session.Query<PlayerMatch>().ToList().Where(pm => pm.TeamMatch.Match.Stage.StageId == Constants.STAGE_ID);
                 // The cross join with playerMatches keeps only players who appear in this stage.
@@ -129,8 +128,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 RoundMx[i, 1] = roundCounter[awayIdx];
 
                 // The column is the team's own match count minus one, so row homeIdx records the
-                // day offset from the season's first match for each of its rounds. A team with
-                // more than NoRounds matches would overflow the column.
+                // day offset from the season's first match for each of its rounds.
                 DayMx[homeIdx, (int)(roundCounter[homeIdx] - 1)] = (new TimeSpan(match.DateAndTime.Ticks - StartTime).Days);
                 DayMx[awayIdx, (int)(roundCounter[awayIdx] - 1)] = (new TimeSpan(match.DateAndTime.Ticks - StartTime).Days);
 
@@ -162,11 +160,11 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 double awayLineupAttackContribution = 0.0;
 
                 // When no probable lineup was stored, the eleven players with the most minutes in
-                // this match stand in for it. There must be at least 11 PlayerMatch rows per side,
-                // or the index throws.
+                // this match stand in for it. With fewer than 11 PlayerMatch rows for a side, its
+                // contribution stays 0 and its scale 1.
                 if (ProbableHomeLineups.ContainsKey(match))
                     homeLineupAttackContribution = CalculateLineupAttackContribution(ProbableHomeLineups[match], i);
-                else
+                else if (homePlayerMatches.Count > 10)
                     homeLineupAttackContribution = CalculateLineupAttackContribution(new ProbableLineUp()
                     {
                         Player1 = homePlayerMatches[0].Player,
@@ -186,7 +184,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
                 if (ProbableAwayLineups.ContainsKey(match))
                     awayLineupAttackContribution = CalculateLineupAttackContribution(ProbableAwayLineups[match], i);
-                else
+                else if (awayPlayerMatches.Count > 10)
                     awayLineupAttackContribution = CalculateLineupAttackContribution(new ProbableLineUp()
                     {
                         Player1 = awayPlayerMatches[0].Player,
@@ -331,9 +329,8 @@ namespace FootballPredictions.JAGS.RueSalvesen
         #region JagsData Methods
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
-            // The JAGS data is sized for 38 rounds regardless of NoRounds. DayMx must have at
-            // least 38 columns or the copy overflows.
-            int timeRight = 38;
+            // The JAGS data is sized for the stage's NoRounds, the columns of DayMx.
+            int timeRight = NoRounds;
 
             Matrix<double> matchMx = new double[matchNumber, 2],
                             midMx = new double[matchNumber, 2],

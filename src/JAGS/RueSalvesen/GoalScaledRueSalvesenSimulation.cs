@@ -48,14 +48,14 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 			unscaledattack[t, s] 	~ dnorm(
                 										unscaledattack[t, (s-1)], 
                 										(
-                											((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                											precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 										)
                 									)
                 			
                 			defence[t, s] 	~ dnorm(
                 										defence[t, (s-1)], 
                 										(
-                											((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                											precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 										)
                 									)
                             attack[t, s] <- unscaledattack[t, s] + log( scale[s, t] )

@@ -60,14 +60,13 @@ namespace FootballPredictions.JAGS.RueSalvesen
         /// </summary>
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
-            int matchesPlayed    = 38;
+            int matchesPlayed    = this.NoRounds;
 
             Matrix<double> teamMatchMx     = new double[matchNumber, 2];
             Matrix<double> goalMatchMx     = new double[matchNumber, 2];
             Matrix<double> roundMatchMx    = new double[matchNumber, 2];
 
-            // Copies the first 38 round columns of DayMx, so NoRounds must be at least 38 or the
-            // copy throws.
+            // Copies every round column of DayMx.
             Matrix<double> daysMatchMx     = new double[this.NoTeams, matchesPlayed];
 
 
@@ -165,9 +164,9 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
                     this.NoTeams = Teams.Count();
                     this.NoMatches = matches.Count();
-                    // Each team plays every other team home and away. For example, 380 matches and
-                    // 20 teams give 38 rounds. The cast truncates any fraction.
-                    this.NoRounds = (int)(((double)this.NoMatches / (double)this.NoTeams) * 2);
+                    // The most matches any team plays, so every team's rounds fit. For example, 380
+                    // matches of 20 teams playing each other home and away give 38 rounds.
+                    this.NoRounds = Teams.Max(t => matches.Count(m => m.HomeTeam == t || m.AwayTeam == t));
                 }
 
                 // Setup JAGS matrices

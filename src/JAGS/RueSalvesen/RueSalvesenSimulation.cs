@@ -13,10 +13,11 @@ namespace FootballPredictions.JAGS.RueSalvesen
             this.ModelDefinitionName = "RueSalvesen";
             // JAGS model text. Its data names must match the keys added by the predictive model.
             // homeGoalAvg and awayGoalAvg are added on the log scale of the goal rates. Each
-            // step's precision is the day gap divided by tau, times precision: a 7-day gap with
-            // tau 10 and precision 100 gives 70, so longer gaps give lower precision and let
-            // strengths drift more. A positive delta means the home side is stronger. Because
-            // gamma is at least 0, a positive delta lowers the home rate and raises the away rate.
+            // step's precision is precision divided by 1 plus the day gap over tau: a 7-day gap
+            // with tau 10 and precision 100 gives 100 / 1.7 = 58.8, so longer gaps give lower
+            // precision and let strengths drift more. A positive delta means the home side is
+            // stronger. Because gamma is at least 0, a positive delta lowers the home rate and
+            // raises the away rate.
             this.ModelDefinitionDefinition = @"### RueSalvesen
                 #############################################################################################################
                 
@@ -48,14 +49,14 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 			attack[t, s] 	~ dnorm(
                 										attack[t, (s-1)], 
                 										(
-                											((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                											precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 										)
                 									)
                 			
                 			defence[t, s] 	~ dnorm(
                 										defence[t, (s-1)], 
                 										(
-                											((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                											precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 										)
                 									)
                 		}

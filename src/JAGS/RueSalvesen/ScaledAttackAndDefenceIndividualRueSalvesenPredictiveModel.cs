@@ -91,9 +91,9 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
         NoTeams = Teams.Count();
         NoMatches = gameListQuery.Count();
-        // The count assumes a double round robin. For example, 380 matches and 20 teams give 380 /
-        // 20 * 2 = 38 rounds.
-        NoRounds = (int)((double)NoMatches / NoTeams * 2);
+        // The most matches any team plays. For example, 380 matches of 20 teams playing each
+        // other twice give 38 rounds.
+        NoRounds = Teams.Max(t => gameListQuery.Count(m => m.HomeTeam == t || m.AwayTeam == t));
 
 
         IEnumerable<PlayerMatch> playerMatches = session.Query<PlayerMatch>().ToList().Where(pm => pm.TeamMatch.Match.Stage.StageId == Constants.STAGE_ID);
@@ -229,11 +229,10 @@ namespace FootballPredictions.JAGS.RueSalvesen
         {
           lineupAttackHome = CalculateLineupAttackContribution(ProbableHomeLineups[match], j);
         }
-        else
+        else if (homePlayerMatches.Count > 10)
         {
           // With no probable line-up stored, the first eleven players who had minutes in this
-          // match stand in for it. This throws ArgumentOutOfRangeException when fewer than eleven
-          // such players exist.
+          // match stand in for it. With fewer than eleven such players the line-up value stays 0.
           lineupAttackHome = CalculateLineupAttackContribution(new ProbableLineUp(){
             Player1 = homePlayerMatches[0].Player,
             Player2 = homePlayerMatches[1].Player,
@@ -254,7 +253,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
         {
           lineupAttackAway = CalculateLineupAttackContribution(ProbableAwayLineups[match], j);
         }
-        else
+        else if (awayPlayerMatches.Count > 10)
         {
           // The away side uses the same fallback, with the same eleven-player requirement.
           lineupAttackAway = CalculateLineupAttackContribution(new ProbableLineUp(){
@@ -278,10 +277,9 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
         // The scale compares the fielded eleven's per-minute attacking output with the team's own
         // output up to this match. For example, a line-up value of 0.12 against a team value of
-        // 0.06 gives 2.0. Math.Max(1, ...) caps the divisor from below, so any team value under 1
-        // divides by 1 instead.
-        double homescale = lineupAttackHome / Math.Max(1, teamAttackHome);
-        double awayscale = lineupAttackAway / Math.Max(1, teamAttackAway);
+        // 0.06 gives 2.0. A team with no output yet gets 1.
+        double homescale = teamAttackHome == 0 ? 1 : lineupAttackHome / teamAttackHome;
+        double awayscale = teamAttackAway == 0 ? 1 : lineupAttackAway / teamAttackAway;
         
 
         // A zero scale means nobody in the line-up has recorded any output, so the neutral 1.0 is
@@ -346,9 +344,9 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
         if (player.PlayerId == pi.Id)
         {
-          // The sum runs up to and including matchidx, so the current match's own statistics are
-          // counted. This relies on rows being in date order.
-          for (int i = 0; i <= matchidx; i++)
+          // The sum runs up to matchidx, so only earlier matches count, not the one predicted.
+          // This relies on rows being in date order.
+          for (int i = 0; i < matchidx; i++)
           {
             apg += pi.Goals[i, 1];
             tsp += pi.TotalScoringAtt[i, 1];
@@ -375,7 +373,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
         if (team.TeamId == ti.Id)
         {
-          for (int i = 0; i <= matchidx; i++)
+          for (int i = 0; i < matchidx; i++)
           {
             apg += ti.Goals[i, 1];
             tsp += ti.TotalScoringAtt[i, 1];
@@ -426,9 +424,8 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
     public override JagsData GetMatchSpecificJagsData(int matchNumber)
     {
-      // Rounds are fixed at 38 here. DayMx must therefore have at least 38 columns, or the copy
-      // below goes out of range.
-      int noRounds = 38;
+      // The stage's own number of rounds, the columns of DayMx.
+      int noRounds = NoRounds;
       Matrix<double> newGoalMx = (Matrix<double>)new double[matchNumber, 2];
       Matrix<double> newTeamMx = (Matrix<double>)new double[matchNumber, 2];
       Matrix<double> newRoundMx = (Matrix<double>)new double[matchNumber, 2];

@@ -46,14 +46,14 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 			attack[t, s] 	~ dnorm(
                 										attack[t, (s-1)], 
                 										(
-                											((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                											precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 										)
                 									)
                 			
                 			defence[t, s] 	~ dnorm(
                 										defence[t, (s-1)], 
                 										(
-                											((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                											precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 										)
                 									)
                             startElevenAttack[t, s] <- attack[t, s] + log( aScale[s, t] )

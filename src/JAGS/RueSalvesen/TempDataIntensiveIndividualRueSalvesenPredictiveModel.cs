@@ -65,9 +65,9 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 // unordered match list, and become 1-based ids in TeamMx.
                 NoTeams = Teams.Count();
                 NoMatches = matches.Count();
-                // Assumes a double round robin: 380 matches and 20 teams give 380 / 20 * 2 = 38
-                // rounds; any other shape truncates toward zero.
-                NoRounds = (int)(((double)NoMatches / (double)NoTeams) * 2); // 38 rounds
+                // The most matches any team plays: a double round robin of 20 teams in 380
+                // matches gives 38 rounds.
+                NoRounds = Teams.Max(t => matches.Count(m => m.HomeTeam == t || m.AwayTeam == t)); // 38 rounds
 
                 // Add PlayerMatches (not all matches)
                 var playerMatches = session.Query<PlayerMatch>().ToList().Where(pm => pm.TeamMatch.Match.Stage.StageId == Constants.STAGE_ID);
@@ -202,7 +202,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 if (ProbableHomeLineups.ContainsKey(currentMatch) ) {
                     homestartingEleven = CalculateLineupAttackContribution(ProbableHomeLineups[currentMatch],currentMatchIndex);
                 }
-                else {
+                else if (homeLineup.Count > 10) {
                     // Take starting eleven from current match (naive)
                     homestartingEleven = CalculateLineupAttackContribution(new ProbableLineUp {
                         Player1 = homeLineup[0].Player,
@@ -224,7 +224,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 if (ProbableAwayLineups.ContainsKey(currentMatch)) {
                     awaystartingEleven = CalculateLineupAttackContribution(ProbableAwayLineups[currentMatch], currentMatchIndex);
                 }
-                else {
+                else if (awayLineup.Count > 10) {
                     // Take starting eleven from current match (naive)
                     awaystartingEleven = CalculateLineupAttackContribution(new ProbableLineUp {
                         Player1 = awayLineup[0].Player,
@@ -247,10 +247,9 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 var attackMx1 = totalgoalsscored[homeIndex] / (double)Math.Max(1, lineNumber[homeIndex] * 90);
                 var attackMx2 = totalgoalsscored[awayIndex] / (double)Math.Max(1, lineNumber[awayIndex] * 90);
 
-                // Math.Max(1, ...) means any rate below 1 leaves the rating undivided, so temp is
-                // usually the raw lineup sum.
-                var temp1 = homestartingEleven / (double)Math.Max(1, attackMx1);
-                var temp2 = awaystartingEleven / (double)Math.Max(1, attackMx2);
+                // The lineup rating relative to the team's rate; a team with no goals yet gets 1.
+                var temp1 = attackMx1 == 0 ? 1 : homestartingEleven / attackMx1;
+                var temp2 = attackMx2 == 0 ? 1 : awaystartingEleven / attackMx2;
 
                 // A zero rating becomes 1 so that log(scale) in the model is 0 rather than minus
                 // infinity.
@@ -311,8 +310,8 @@ namespace FootballPredictions.JAGS.RueSalvesen {
         }
 
         /// <summary>
-        /// Rating is (goals + scoring attempts + passes) over minutes played, over all matches up
-        /// to and including matchidx, e.g. 2 + 10 + 400 in 600 minutes gives 0.687.
+        /// Rating is (goals + scoring attempts + passes) over minutes played, over all matches
+        /// before matchidx, e.g. 2 + 10 + 400 in 600 minutes gives 0.687.
         /// </summary>
         private double CalculatePlayerAttackContribution(Player player, int matchidx) {
             // Assign scaling factor based on attack strength of individual players
@@ -322,9 +321,8 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 var totpass = 0;
                 var playedmach = 0;
                 if (player.PlayerId == currentPlayer.Id) {
-                    // Includes the current match's own statistics, so the rating uses data from
-                    // the match being predicted.
-                    for (int m = 0; m <= matchidx; m++) {
+                    // Only earlier matches count, not the one being predicted.
+                    for (int m = 0; m < matchidx; m++) {
                         totgoals1 += currentPlayer.Goals[m, 1];
                         totscoringatt += currentPlayer.TotalScoringAtt[m, 1];
                         totpass += currentPlayer.TotalPass[m, 1];
@@ -364,9 +362,8 @@ namespace FootballPredictions.JAGS.RueSalvesen {
 
         // Every nth week will include the data of the previous weeks (n being the parameter passed to this function)
         public override JagsData GetMatchSpecificJagsData(int matchNumber) {
-            // Fixed at 38 rounds, matching the assumed season length; DayMx must have at least 38
-            // columns.
-            var days = 38;
+            // The stage's own number of rounds, the columns of DayMx.
+            var days = NoRounds;
             Matrix<double> newGoalMx = new double[matchNumber, 2];
             Matrix<double> newTeamMx = new double[matchNumber, 2];
             Matrix<double> newRoundMx = new double[matchNumber, 2];

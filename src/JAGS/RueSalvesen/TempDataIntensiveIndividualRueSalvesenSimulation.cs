@@ -12,7 +12,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
             ModelDefinitionName = "IndividualRueSalvesen";
             // JAGS reads the C# matrices transposed, so indices appear as days[s,t], scale[s,t],
             // team[1,i] in the model text. Each round's attack and defence follow a random walk
-            // whose precision scales with the day gap over tau, and attack is shifted by
+            // whose precision falls as the day gap over tau grows, and attack is shifted by
             // log(scale) for the expected eleven. A team's first round uses plain attack with no
             // scale term. Goals are Poisson with log-rate from the home or away constant plus
             // attack minus opposing defence, adjusted by gamma times delta.
@@ -48,14 +48,14 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 			attack[t, s] 	~ dnorm(
                 										attack[t, (s-1)], 
                 										(
-                											((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                											precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 										)
                 									)
                 			
                 			defence[t, s] 	~ dnorm(
                 										defence[t, (s-1)], 
                 										(
-                											((abs( days[s,t] - days[s-1,t] )) / tau) * precision
+                											precision / (1 + (abs( days[s,t] - days[s-1,t] )) / tau)
                 										)
                 									)
                             startElevenAttack[t, s] <- attack[t, s] + log( scale[s, t] )

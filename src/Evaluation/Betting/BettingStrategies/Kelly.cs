@@ -27,7 +27,7 @@ namespace FootballPredictions.Evaluation.Betting.BettingStrategies
                 tmp[0] = Constants.UNIT*(prediction.HomeProbability*(odds.HomeOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.HomeOdds*Constants.UNIT - Constants.UNIT);
                 tmp[1] = Constants.UNIT*(prediction.DrawProbability*(odds.DrawOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.DrawOdds*Constants.UNIT - Constants.UNIT);
                 tmp[2] = Constants.UNIT*(prediction.AwayProbability*(odds.AwayOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.AwayOdds*Constants.UNIT - Constants.UNIT);
-                tmp[0] = tmp[0] > Math.Max(tmp[1], tmp[2]) ? tmp[0] : 0;
+                tmp[0] = tmp[0] > Math.Max(Math.Max(tmp[1], tmp[2]), 0) ? tmp[0] : 0;
                 tmp[1] = tmp[1] > Math.Max(tmp[0], tmp[2]) ? tmp[1] : 0;
                 tmp[2] = tmp[2] > Math.Max(tmp[0], tmp[1]) ? tmp[2] : 0;
                 CalculateReturn(match.Result, odds, prediction, tmp);

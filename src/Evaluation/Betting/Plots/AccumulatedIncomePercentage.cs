@@ -31,7 +31,7 @@ namespace FootballPredictions.Evaluation.Betting.Plots
                     i++;
                     accumulatedIncome += bet.Return;
                     totalBetsPlaced += bet.BetsPlaced[0] + bet.BetsPlaced[1] + bet.BetsPlaced[2];
-                    sw.WriteLine("(" + i + "," + (100*accumulatedIncome/(totalBetsPlaced)).ToString(CultureInfo.GetCultureInfo("en-GB")) + ")");
+                    sw.WriteLine("(" + i + "," + (totalBetsPlaced == 0 ? 0 : 100*accumulatedIncome/(totalBetsPlaced)).ToString(CultureInfo.GetCultureInfo("en-GB")) + ")");
                 }
                 sw.WriteLine("};");
 
