@@ -478,9 +478,6 @@ namespace FootballPredictions.JAGS.RueSalvesen
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
             
-            // A local copy of the NoRounds field for this method; DayMx is copied for all its
-            // columns.
-            int NoRounds = this.NoRounds;
             var GoalMx = (Matrix<double>)new double[matchNumber, 2];
             var TeamMx = (Matrix<double>)new double[matchNumber, 2];
             var DayMx = (Matrix<double>)new double[NoTeams, NoRounds];
