@@ -106,10 +106,10 @@ namespace FootballPredictions.DataHandling
             // The team part ends at "]]]],[[" and the keeper part starts seven characters later;
             // if the marker is missing, IndexOf returns -1 and the whole line is taken as the
             // team.
-            var friends = line.IndexOf("]]]],[[");
+            var separatorIndex = line.IndexOf("]]]],[[");
 
-            var team = line.Substring(0, friends + 1);
-            var keeper = line.Substring(friends + 7);
+            var team = line.Substring(0, separatorIndex + 1);
+            var keeper = line.Substring(separatorIndex + 7);
 
             team = team.Replace("[", "");
             team = team.Replace("]", "");

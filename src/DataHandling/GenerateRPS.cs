@@ -87,8 +87,8 @@ namespace FootballPredictions.DataHandling
             outFile.WriteLine("\\addplot[color=red,mark=x] coordinates {");
 
             //get all Rankedprobabilityscores
-            RPS rPS = new RPS(simulationId);
-            List<double> rpss = rPS.RPSs;
+            RPS scores = new RPS(simulationId);
+            List<double> rpss = scores.RPSs;
             int iter = 0;
             //write every RPS in file, with iter as index on the x-axis
             if (Constants.SEASON_SIMULATION)
@@ -108,7 +108,7 @@ namespace FootballPredictions.DataHandling
                 outFile.WriteLine("};");
                 outFile.WriteLine("\\addplot[color=yellow,mark=x] coordinates {");
                 iter = 0;
-                double avgRps = rPS.AvgRps;
+                double avgRps = scores.AvgRps;
                 // The average is drawn as a flat line from 0 to the last match index of the series
                 // above.
                 outFile.WriteLine("(" + 0 + "," +
@@ -129,7 +129,7 @@ namespace FootballPredictions.DataHandling
                 outFile.WriteLine("};");
                 outFile.WriteLine("\\addplot[color=yellow,mark=x] coordinates {");
                 iter = 0;
-                double avgRps = rPS.AvgRps;
+                double avgRps = scores.AvgRps;
                 outFile.WriteLine("(" + 0 + "," +
                    avgRps.ToString(CultureInfo.GetCultureInfo("en-GB")) + ")");
                 outFile.WriteLine("(" + rpss.Count() + "," +

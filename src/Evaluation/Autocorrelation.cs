@@ -54,10 +54,10 @@ namespace FootballPredictions.Evaluation
         /// </summary>
         private void ReadCodaChain()
         {
-            using StreamReader truthFile = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA0index.txt");
+            using StreamReader indexFile = new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA0index.txt");
             String lineValue = "";
             int idx = 0;
-            while ((lineValue = truthFile.ReadLine()) != null)
+            while ((lineValue = indexFile.ReadLine()) != null)
             {
                 if (lineValue.StartsWith(this.SampleType))
                 {
@@ -76,7 +76,7 @@ namespace FootballPredictions.Evaluation
                     }
                 }
             }
-            truthFile.Close();
+            indexFile.Close();
             if (idx == 0)
                 throw new ArgumentException("No " + this.SampleType + "[" + this.TeamNumber + "," + this.RoundNumber + "] in the CODA index");
 
@@ -169,10 +169,10 @@ namespace FootballPredictions.Evaluation
                                "\\label{pgfplots:<ENTER Caption>}% \n" +
                                "\\end{figure}";
 
-            StreamWriter infile = new StreamWriter(Constants.TEXT_FILES + "JAGS/autocorrelation_" + Constants.SAMPLE_COUNT + "_" + Constants.THINNING + "_"
+            StreamWriter outFile = new StreamWriter(Constants.TEXT_FILES + "JAGS/autocorrelation_" + Constants.SAMPLE_COUNT + "_" + Constants.THINNING + "_"
                  + this.TeamNumber + "_" + this.RoundNumber + "_" + this.SampleType + ".tex");
-            infile.Write(preCode + mid + postCode);
-            infile.Close();
+            outFile.Write(preCode + mid + postCode);
+            outFile.Close();
         }
     }
 }

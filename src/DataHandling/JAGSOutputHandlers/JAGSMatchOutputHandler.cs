@@ -183,25 +183,25 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                 var matches = Model.Matches;
                 // MatchNumber is 1-based; it selects the match and the column in all the arrays.
                 var match = matches[MatchNumber - 1];
-                var index = MatchNumber - 1; //MatchNumber - 1
+                var matchIndex = MatchNumber - 1; //MatchNumber - 1
                 var homeIndex = teams.IndexOf(match.HomeTeam);
                 var awayIndex = teams.IndexOf(match.AwayTeam);
                 // Each team's round is the number of matches it played before this one.
-                for (int i = 0; i < index; i++)
+                for (int i = 0; i < matchIndex; i++)
                 {
                     numberOfEntries[teams.IndexOf(matches[i].HomeTeam)]++;
                     numberOfEntries[teams.IndexOf(matches[i].AwayTeam)]++;
                 }
 
-                object homeId;
-                object awayId;
+                object homeStrengthId;
+                object awayStrengthId;
                 object resultId;
 
                 using (var transaction = session.BeginTransaction())
                 {
                     //Save result
-                    var homeGoals = goalsScored[0, index];
-                    var awayGoals = goalsScored[1, index];
+                    var homeGoals = goalsScored[0, matchIndex];
+                    var awayGoals = goalsScored[1, matchIndex];
 
                     // The whole Result table is loaded and filtered in memory, so an existing
                     // scoreline is reused rather than inserted again.
@@ -245,8 +245,8 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                     numberOfEntries[homeIndex]++;
                     numberOfEntries[awayIndex]++;
 
-                    homeId = session.Save(homeStrength);
-                    awayId = session.Save(awayStrength);
+                    homeStrengthId = session.Save(homeStrength);
+                    awayStrengthId = session.Save(awayStrength);
                     transaction.Commit();
                 }
 
@@ -260,11 +260,11 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                     {
                         Match = session.Get<Match>(match.MatchId),
                         Simulation = session.Get<Simulation>(Simulation.SimulationId),
-                        HomeProbability = probabilities[index, 0],
-                        DrawProbability = probabilities[index, 1],
-                        AwayProbability = probabilities[index, 2],
-                        HomeStrength = session.Get<TeamStrength>(homeId),
-                        AwayStrength = session.Get<TeamStrength>(awayId),
+                        HomeProbability = probabilities[matchIndex, 0],
+                        DrawProbability = probabilities[matchIndex, 1],
+                        AwayProbability = probabilities[matchIndex, 2],
+                        HomeStrength = session.Get<TeamStrength>(homeStrengthId),
+                        AwayStrength = session.Get<TeamStrength>(awayStrengthId),
                         Result = session.Get<Result>(resultId)
                     };
 

@@ -43,7 +43,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                 int[] homeGoalSamples = new int[Constants.SAMPLE_COUNT];
                 int[] awayGoalSamples = new int[Constants.SAMPLE_COUNT];
 
-                int inc = 0;
+                int goalSamplesRead = 0;
 
                 string indexLine = codaIndexReader.ReadLine();
                 while (indexLine != null)
@@ -66,10 +66,10 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
 
                             // Home goal samples fill first and away goal samples second; this
                             // depends on [1,i] coming directly before [2,i] in the index.
-                            if (inc < Constants.SAMPLE_COUNT / Constants.THINNING) homeGoalSamples[i] = Convert.ToInt32(codaFields[2]);
+                            if (goalSamplesRead < Constants.SAMPLE_COUNT / Constants.THINNING) homeGoalSamples[i] = Convert.ToInt32(codaFields[2]);
                             else awayGoalSamples[i] = Convert.ToInt32(codaFields[2]);
 
-                            inc++;
+                            goalSamplesRead++;
                         }
                         else if (indexLine.StartsWith("attack"))
                         {
@@ -85,7 +85,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
 
                     // Flushes once both sides' thinned samples are read, for example 2*1000/10 =
                     // 200.
-                    if (inc == Constants.SAMPLE_COUNT * 2 / Constants.THINNING)
+                    if (goalSamplesRead == Constants.SAMPLE_COUNT * 2 / Constants.THINNING)
                     {
                         double[] res = this.CalculateResultProbabilities(homeGoalSamples, awayGoalSamples);
                         probabilities[Convert.ToInt32(indexFields[2]) - 1, 0] += res[0];
@@ -96,7 +96,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                         // allocation used the full SAMPLE_COUNT.
                         homeGoalSamples = new int[Constants.SAMPLE_COUNT / Constants.THINNING];
                         awayGoalSamples = new int[Constants.SAMPLE_COUNT / Constants.THINNING];
-                        inc = 0;
+                        goalSamplesRead = 0;
                     }
 
                     indexLine = codaIndexReader.ReadLine();
@@ -172,15 +172,15 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
 
                 foreach (Match match in matches)
                 {
-                    int matchIdentifier = matches.IndexOf(match);
-                    int homeTeamId = teams.IndexOf(match.HomeTeam);
-                    int awayTeamId = teams.IndexOf(match.AwayTeam);
+                    int matchIndex = matches.IndexOf(match);
+                    int homeTeamIndex = teams.IndexOf(match.HomeTeam);
+                    int awayTeamIndex = teams.IndexOf(match.AwayTeam);
 
                     object resultId;
                     using (ITransaction transaction = session.BeginTransaction())
                     {
-                        int homeGoals = goalsScored[0, matchIdentifier];
-                        int awayGoals = goalsScored[1, matchIdentifier];
+                        int homeGoals = goalsScored[0, matchIndex];
+                        int awayGoals = goalsScored[1, matchIndex];
                         var query = session.Query<Result>()
                             .ToList()
                             .Where(r => r.HomeGoals == homeGoals && r.AwayGoals == awayGoals);
@@ -203,10 +203,10 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                     {
                         // Static strengths have no round index, so every match uses the same value
                         // for a team.
-                        TeamStrength homeStrength = new TeamStrength { Attack = attack[homeTeamId], Defence = defence[homeTeamId] };
-                        TeamStrength awayStrength = new TeamStrength { Attack = attack[awayTeamId], Defence = defence[awayTeamId] };
-                        teamNoRounds[homeTeamId]++;
-                        teamNoRounds[awayTeamId]++;
+                        TeamStrength homeStrength = new TeamStrength { Attack = attack[homeTeamIndex], Defence = defence[homeTeamIndex] };
+                        TeamStrength awayStrength = new TeamStrength { Attack = attack[awayTeamIndex], Defence = defence[awayTeamIndex] };
+                        teamNoRounds[homeTeamIndex]++;
+                        teamNoRounds[awayTeamIndex]++;
                         homeStrengthId = session.Save(homeStrength);
                         awayStrengthId = session.Save(awayStrength);
                         transaction.Commit();
@@ -218,9 +218,9 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                         {
                             Match = session.Get<Match>(match.MatchId),
                             Simulation = session.Get<Simulation>(simulationId),
-                            HomeProbability = probabilities[matchIdentifier, 0],
-                            DrawProbability = probabilities[matchIdentifier, 1],
-                            AwayProbability = probabilities[matchIdentifier, 2],
+                            HomeProbability = probabilities[matchIndex, 0],
+                            DrawProbability = probabilities[matchIndex, 1],
+                            AwayProbability = probabilities[matchIndex, 2],
                             HomeStrength = session.Get<TeamStrength>(homeStrengthId),
                             AwayStrength = session.Get<TeamStrength>(awayStrengthId),
                             Result = session.Get<Result>(resultId)

@@ -51,7 +51,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
 
                 // Counts goal samples read since the last flush; below SAMPLE_COUNT they belong to
                 // the home side, and after that to the away side.
-                int inc = 0;
+                int goalSamplesRead = 0;
 
                 string indexLine = codaIndexReader.ReadLine();
                 while (indexLine != null)
@@ -77,10 +77,10 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
 
                             // This only works if the home entry [1,i] comes directly before the
                             // away entry [2,i] for the same match in the index file.
-                            if (inc < Constants.SAMPLE_COUNT) homeGoalSamples[i] = Convert.ToInt32(codaFields[2]);
+                            if (goalSamplesRead < Constants.SAMPLE_COUNT) homeGoalSamples[i] = Convert.ToInt32(codaFields[2]);
                             else awayGoalSamples[i] = Convert.ToInt32(codaFields[2]);
 
-                            inc++;
+                            goalSamplesRead++;
                         }
                         else if (indexLine.StartsWith("attack"))
                         {
@@ -99,7 +99,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
 
                     // Both sides of one match have been read, so the outcome counts from this pair
                     // of sample arrays are added to that match.
-                    if (inc == Constants.SAMPLE_COUNT * 2)
+                    if (goalSamplesRead == Constants.SAMPLE_COUNT * 2)
                     {
                         double[] res = this.CalculateResultProbabilities(homeGoalSamples, awayGoalSamples);
                         // fields[2] still belongs to the away entry, which is the same match as
@@ -110,7 +110,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
 
                         homeGoalSamples = new int[Constants.SAMPLE_COUNT];
                         awayGoalSamples = new int[Constants.SAMPLE_COUNT];
-                        inc = 0;
+                        goalSamplesRead = 0;
                     }
 
                     indexLine = codaIndexReader.ReadLine();
@@ -182,15 +182,15 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                 {
                     // IndexOf returns the first equal element, so duplicate entries in matches or
                     // teams would map to the wrong row.
-                    int matchIdentifier = matches.IndexOf(match);
-                    int homeTeamId = teams.IndexOf(match.HomeTeam);
-                    int awayTeamId = teams.IndexOf(match.AwayTeam);
+                    int matchIndex = matches.IndexOf(match);
+                    int homeTeamIndex = teams.IndexOf(match.HomeTeam);
+                    int awayTeamIndex = teams.IndexOf(match.AwayTeam);
 
                     object resultId;
                     using (ITransaction transaction = session.BeginTransaction())
                     {
-                        int homeGoals = goalsScored[0, matchIdentifier];
-                        int awayGoals = goalsScored[1, matchIdentifier];
+                        int homeGoals = goalsScored[0, matchIndex];
+                        int awayGoals = goalsScored[1, matchIndex];
                         // The whole Result table is loaded and filtered in memory, so that
                         // identical scorelines share one row.
                         var query = session.Query<Result>()
@@ -215,10 +215,10 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                     {
                         // The strength is read before the counter is increased, so a team's first
                         // match uses round 0.
-                        TeamStrength homeStrength = new TeamStrength { Attack = attack[homeTeamId, teamNoRounds[homeTeamId]], Defence = defence[homeTeamId, teamNoRounds[homeTeamId]] };
-                        TeamStrength awayStrength = new TeamStrength { Attack = attack[awayTeamId, teamNoRounds[awayTeamId]], Defence = defence[awayTeamId, teamNoRounds[awayTeamId]] };
-                        teamNoRounds[homeTeamId]++;
-                        teamNoRounds[awayTeamId]++;
+                        TeamStrength homeStrength = new TeamStrength { Attack = attack[homeTeamIndex, teamNoRounds[homeTeamIndex]], Defence = defence[homeTeamIndex, teamNoRounds[homeTeamIndex]] };
+                        TeamStrength awayStrength = new TeamStrength { Attack = attack[awayTeamIndex, teamNoRounds[awayTeamIndex]], Defence = defence[awayTeamIndex, teamNoRounds[awayTeamIndex]] };
+                        teamNoRounds[homeTeamIndex]++;
+                        teamNoRounds[awayTeamIndex]++;
                         homeStrengthId = session.Save(homeStrength);
                         awayStrengthId = session.Save(awayStrength);
                         transaction.Commit();
@@ -232,9 +232,9 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                         {
                             Match = session.Get<Match>(match.MatchId),
                             Simulation = session.Get<Simulation>(Simulation.SimulationId),
-                            HomeProbability = probabilities[matchIdentifier, 0],
-                            DrawProbability = probabilities[matchIdentifier, 1],
-                            AwayProbability = probabilities[matchIdentifier, 2],
+                            HomeProbability = probabilities[matchIndex, 0],
+                            DrawProbability = probabilities[matchIndex, 1],
+                            AwayProbability = probabilities[matchIndex, 2],
                             HomeStrength = session.Get<TeamStrength>(homeStrengthId),
                             AwayStrength = session.Get<TeamStrength>(awayStrengthId),
                             Result = session.Get<Result>(resultId)

@@ -88,11 +88,11 @@ namespace FootballPredictions.DataHandling.Plots
                 
                     i = 0;
 
-                    var RPSAvgM = rps.AvgRps;
-                    writer.WriteLine("(" + 0 + "," + RPSAvgM.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-GB")) + ")");
+                    var RPSAvg = rps.AvgRps;
+                    writer.WriteLine("(" + 0 + "," + RPSAvg.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-GB")) + ")");
                     // The average line runs from 0 to the number of plotted test matches so it
                     // spans the RPS series.
-                    writer.WriteLine("(" + (RPSs.Count - Constants.SIZE_OF_TRAINING_SET) + "," + RPSAvgM.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-GB")) + ")");
+                    writer.WriteLine("(" + (RPSs.Count - Constants.SIZE_OF_TRAINING_SET) + "," + RPSAvg.ToString(System.Globalization.CultureInfo.GetCultureInfo("en-GB")) + ")");
                     writer.WriteLine("};");
 
                 }

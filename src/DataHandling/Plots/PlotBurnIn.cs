@@ -15,15 +15,15 @@ namespace FootballPredictions.DataHandling.Plots
 
             // This fixed number of lines is skipped before reading begins, which selects where in
             // the chain file the plotted samples start.
-            var thinCount = 152000;
+            var burnIn = 152000;
 
 
-            var burnIn = 0;
+            var skipped = 0;
             var line = sr.ReadLine();
 
-            while(burnIn < thinCount)
+            while(skipped < burnIn)
             {
-                burnIn++;
+                skipped++;
                 line = sr.ReadLine();
             }
 

@@ -41,12 +41,12 @@ namespace FootballPredictions.DataHandling.Plots
             for (int i = 0; i < Constants.CHAINS; i++)
             {
                 _samples.Add(new List<double>());
-                using var file =
+                using var indexFile =
                     new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + i +
                                      "index.txt");
                 string line = "";
                 int codaIndex = 0;
-                while ((line = file.ReadLine()) != null)
+                while ((line = indexFile.ReadLine()) != null)
                 {
                     // An index line is expected to look like name[team,round] start end. Splitting
                     // on '[', ',' and ']' gives the team at [1] and the round at [2], so "a[3,7]
@@ -64,18 +64,18 @@ namespace FootballPredictions.DataHandling.Plots
                     }
                 }
 
-                file.Close();
+                indexFile.Close();
                 if (codaIndex == 0)
                     throw new ArgumentException("No " + _sampleType + "[" + _teamNumber + "," + _roundNumber + "] in the CODA index");
 
-                using var file2 =
+                using var chainFile =
                     new StreamReader(Constants.TEXT_FILES + "/JAGS/CODA" + i +
                                      "chain1.txt");
 
                 // Skips codaIndex - 1 lines so the next read is line codaIndex.
                 for (int k = 0; k < codaIndex - 1; k++)
                 {
-                    file2.ReadLine();
+                    chainFile.ReadLine();
                 }
 
                 // Reads exactly SAMPLES_AFTER_THINNING lines. A shorter file makes ReadLine return
@@ -84,14 +84,14 @@ namespace FootballPredictions.DataHandling.Plots
                 {
                     // Takes field [2], so the chain lines are expected to have two separators
                     // before the value, for example "1  0.53" split on single spaces.
-                    String [] lineArray=file2.ReadLine().Split(' ');
+                    String [] lineArray=chainFile.ReadLine().Split(' ');
                     String valueSample = lineArray[2];
                     // en-GB parsing keeps '.' as the decimal separator whatever the machine
                     // culture is.
                     _samples[i].Add(Convert.ToDouble(valueSample, CultureInfo.GetCultureInfo("en-GB")));
                 }
 
-                file2.Close();
+                chainFile.Close();
             }
         }
 
@@ -178,16 +178,16 @@ namespace FootballPredictions.DataHandling.Plots
 
             int resolution = 40;
 
-            foreach (var value in _samples)
+            foreach (var chain in _samples)
             {
-                if (value.Max() > maxValue)
+                if (chain.Max() > maxValue)
                 {
-                    maxValue = value.Max();
+                    maxValue = chain.Max();
                 }
 
-                if (value.Min() < minValue)
+                if (chain.Min() < minValue)
                 {
-                    minValue = value.Min();
+                    minValue = chain.Min();
                 }
             }
 

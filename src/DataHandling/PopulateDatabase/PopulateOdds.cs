@@ -21,34 +21,34 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
             using (var session = NHibernateConfig.OpenSession())
             {
                 
-                var bookmakers = sr.ReadLine();
-                var split = bookmakers.Split(',');
+                var headerLine = sr.ReadLine();
+                var headers = headerLine.Split(',');
 
                 var line = sr.ReadLine();
 
                 while(line != null)
                 {
-                    var split2 = line.Split(',');
+                    var fields = line.Split(',');
 
                     // Team names are stored with surrounding single quotes, so they are wrapped in
                     // quotes for the comparison below.
-                    var homeTeam = split2[2];
-                    var awayTeam = split2[3];
+                    var homeTeam = fields[2];
+                    var awayTeam = fields[3];
                     // The date tells apart two meetings of the same teams in one stage.
-                    var date = DateTime.ParseExact(split2[1], "dd/MM/yy", System.Globalization.CultureInfo.InvariantCulture);
+                    var date = DateTime.ParseExact(fields[1], "dd/MM/yy", System.Globalization.CultureInfo.InvariantCulture);
 
-                    var matchId = session.Query<Mappings.Match>().ToList().Where(m => m.Stage.StageId == Constants.STAGE_ID && m.HomeTeam.Name.Equals("'" + homeTeam + "'") && m.AwayTeam.Name.Equals("'" + awayTeam + "'") && m.DateAndTime.Date == date);
+                    var matches = session.Query<Mappings.Match>().ToList().Where(m => m.Stage.StageId == Constants.STAGE_ID && m.HomeTeam.Name.Equals("'" + homeTeam + "'") && m.AwayTeam.Name.Equals("'" + awayTeam + "'") && m.DateAndTime.Date == date);
 
                     var count = 0;
 
-                    foreach (string s in split)
+                    foreach (string s in headers)
                     {
                         var s2 = s.ToCharArray();
                         // Dropping the last header character leaves the bookmaker code; columns
                         // that are not bookmakers give null and are skipped.
-                        var split3 = s.Substring(0, s.Length - 1);
+                        var bookmakerId = s.Substring(0, s.Length - 1);
 
-                        var bookmaker = session.Get<Mappings.Bookmaker>(split3);
+                        var bookmaker = session.Get<Mappings.Bookmaker>(bookmakerId);
 
                         if (bookmaker != null)
                         {
@@ -58,11 +58,11 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                                 // Looks for an existing record first, so rerunning the import
                                 // updates odds instead of duplicating them; First() throws if no
                                 // match was found.
-                                var query = session.Query<Mappings.Odds>().ToList().Where(o => o.Match == matchId.First() && o.Bookmaker == bookmaker);
+                                var query = session.Query<Mappings.Odds>().ToList().Where(o => o.Match == matches.First() && o.Bookmaker == bookmaker);
                                 if (query.Count() == 0)
                                 {
                                     odds = new Mappings.Odds();
-                                    odds.Match = session.Get<Mappings.Match>(matchId.First().MatchId);
+                                    odds.Match = session.Get<Mappings.Match>(matches.First().MatchId);
                                     odds.Bookmaker = bookmaker;
                                     session.Save(odds);
                                     transaction1.Commit();
@@ -77,7 +77,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                             {
                                 var updatedOdds = session.Get<Mappings.Odds>(odds.OddsId);
 
-                                var number = split2[count];
+                                var number = fields[count];
                                 if (s2.Last().Equals('H'))
                                 {
                                     // An empty cell is stored as 0, which later makes the
@@ -88,7 +88,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                                     }
                                     else
                                     {
-                                        updatedOdds.HomeOdds = Convert.ToDouble(split2[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
+                                        updatedOdds.HomeOdds = Convert.ToDouble(fields[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
                                     }
 
                                 }
@@ -100,7 +100,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                                     }
                                     else
                                     {
-                                        updatedOdds.DrawOdds = Convert.ToDouble(split2[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
+                                        updatedOdds.DrawOdds = Convert.ToDouble(fields[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
                                     }
 
                                 }
@@ -112,7 +112,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                                     }
                                     else
                                     {
-                                        updatedOdds.AwayOdds = Convert.ToDouble(split2[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
+                                        updatedOdds.AwayOdds = Convert.ToDouble(fields[count], System.Globalization.CultureInfo.GetCultureInfo("en-GB"));
                                     }
 
                                 }

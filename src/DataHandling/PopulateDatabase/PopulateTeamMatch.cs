@@ -30,44 +30,44 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
         /// </summary>
         public PopulateTeamMatch()
         {
-            String stage = "*.txt";
+            String searchPattern = "*.txt";
             var directory = new DirectoryInfo(Constants.TEXT_FILES + Constants.STAGE_ID + "/RawFiles");
             // Subfolders are searched too, so files are taken from the whole RawFiles tree, not
             // only its top level.
-            var rawFiles = directory.EnumerateFiles(stage, SearchOption.AllDirectories);
+            var rawFiles = directory.EnumerateFiles(searchPattern, SearchOption.AllDirectories);
 
             foreach (var currentFile in rawFiles)
             {
                 DocumentFormatter formatter = new DocumentFormatter();
-                using StreamReader produer = new StreamReader(formatter.FormatMatchDocument(currentFile));
+                using StreamReader reader = new StreamReader(formatter.FormatMatchDocument(currentFile));
                 // The match id is every digit of the file name joined together, for example
                 // "match_1234.txt" gives 1234; digits elsewhere in the name become part of the id,
                 // and a name with no digits makes Convert.ToInt32 throw on the empty string.
                 MatchId = Convert.ToInt32(Regex.Replace(currentFile.Name, "[^0-9]", ""));
-                string search = "";
+                string line = "";
 
                 // Lines that start with none of the known prefixes are skipped without notice.
-                while ((search = produer.ReadLine()) != null)
+                while ((line = reader.ReadLine()) != null)
                 {
-                    if (search.StartsWith("MatchInfo"))
+                    if (line.StartsWith("MatchInfo"))
                     {
                         // Must come before any Team line, since TeamLine looks up the Match by
                         // MatchId.
-                        FirstLine(search);
+                        FirstLine(line);
                     }
-                    else if (search.StartsWith("Team"))
+                    else if (line.StartsWith("Team"))
                     {
                         // Player lines after this one are attached to the TeamMatch this call
                         // stores, so each team's players must follow its own Team line.
-                        TeamLine(search);
+                        TeamLine(line);
                     }
-                    else if (search.StartsWith("Player"))
+                    else if (line.StartsWith("Player"))
                     {
-                        PlayerLine(search);
+                        PlayerLine(line);
                     }
-                    else if (search.StartsWith("home") || search.StartsWith("away"))
+                    else if (line.StartsWith("home") || line.StartsWith("away"))
                     {
-                        ProbableLineUpLine(search);
+                        ProbableLineUpLine(line);
                     }
                 }
             }

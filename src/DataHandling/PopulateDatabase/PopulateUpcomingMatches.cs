@@ -29,13 +29,13 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
 
                 while ((line = file.ReadLine()) != null)
                 {
-                    var arr = line.Split(',');
-                    int matchId = Convert.ToInt32(arr[0]);
-                    int homeTeamId = Convert.ToInt32(arr[1]);
-                    int awayTeamId = Convert.ToInt32(arr[2]);
+                    var fields = line.Split(',');
+                    int matchId = Convert.ToInt32(fields[0]);
+                    int homeTeamId = Convert.ToInt32(fields[1]);
+                    int awayTeamId = Convert.ToInt32(fields[2]);
                     int homeGoals = 0;
                     int awayGoals = 0;
-                    DateTime dateAndTime = DateTime.ParseExact(arr[5], "dd/MM/yy",
+                    DateTime dateAndTime = DateTime.ParseExact(fields[5], "dd/MM/yy",
                         CultureInfo.InvariantCulture);
 
                     List<int> playerIds = new List<int>();
@@ -43,7 +43,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                     // A line with fewer than 28 fields throws here.
                     for (int i = 6; i < 28; i++)
                     {
-                        playerIds.Add(Convert.ToInt32(arr[i]));
+                        playerIds.Add(Convert.ToInt32(fields[i]));
                     }
 
 

@@ -290,13 +290,13 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
         /// </summary>
         public double CalculateLineupAttackContribution(ProbableLineUp lineup, int matchidx)
         {
-            double res = 0.0;
-            double den = 0.0;
-            double num = 0.0;
+            double score = 0.0;
+            double timePlayed = 0.0;
+            double goals = 0.0;
 
             // ControlPlayerKey adds unseen players at zero before lookup, so an unknown player
             // counts as no minutes rather than throwing.
-            den += (PlayerMinutesPlayedDictionary[ControlPlayerKey(lineup.Player1)]
+            timePlayed += (PlayerMinutesPlayedDictionary[ControlPlayerKey(lineup.Player1)]
                 + PlayerMinutesPlayedDictionary[ControlPlayerKey(lineup.Player2)]
                 + PlayerMinutesPlayedDictionary[ControlPlayerKey(lineup.Player3)]
                 + PlayerMinutesPlayedDictionary[ControlPlayerKey(lineup.Player4)]
@@ -310,7 +310,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
 
             // These lookups do not go through ControlPlayerKey, but the minutes sum above has
             // already added every lineup player.
-            num += PlayerGoalDictionary[lineup.Player1]
+            goals += PlayerGoalDictionary[lineup.Player1]
                 + PlayerGoalDictionary[lineup.Player2]
                 + PlayerGoalDictionary[lineup.Player3]
                 + PlayerGoalDictionary[lineup.Player4]
@@ -322,8 +322,8 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
                 + PlayerGoalDictionary[lineup.Player10]
                 + PlayerGoalDictionary[lineup.Player11];
 
-            res = num / Math.Max(1, den);
-            return res;
+            score = goals / Math.Max(1, timePlayed);
+            return score;
         }
 
         private double CalculatePlayerAttackContribution(Player player)
@@ -367,7 +367,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             Matrix<double> round = new double[matchNumber, 2];
             Matrix<double> schedule = new double[matchNumber, 4];
 
-            Matrix<double> rounds = new double[NoTeams, gameMatrixLength];
+            Matrix<double> sortedGame = new double[NoTeams, gameMatrixLength];
 
             for (int i = 0; i < matchNumber; i++)
             {
@@ -389,7 +389,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             {
                 for (int j = 0; j < NoTeams; j++)
                 {
-                    rounds[j, i] = SortedGameMx[j, i];
+                    sortedGame[j, i] = SortedGameMx[j, i];
                 }
             }
 
@@ -397,7 +397,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             JagsData data = new JagsData();
             data.Add("schedule", schedule);
             data.Add("goalsScored", goalsScored);
-            data.Add("sortedGame", rounds);
+            data.Add("sortedGame", sortedGame);
             data.Add("noGames", matchNumber);
             data.Add("noRounds", gameMatrixLength);
             data.Add("noTeams", NoTeams);

@@ -38,17 +38,17 @@ namespace FootballPredictions.JAGS.RueSalvesen
         private void GetSeasonInformationFromDB()
         {
 
-            IEnumerable<Match> s1Matches;
-            IEnumerable<TeamMatch> s1TeamMatches;
-            IEnumerable<Player> s1Players;
-            IEnumerable<ProbableLineUp> s1ProbableLineUps;
+            IEnumerable<Match> matches;
+            IEnumerable<TeamMatch> teamMatches;
+            IEnumerable<Player> players;
+            IEnumerable<ProbableLineUp> probableLineUps;
 
             using (var session = NHibernateConfig.OpenSession())
             {
                 // The whole table is loaded and then filtered in memory. The query is deferred, so
                 // the result is re-filtered each time it is enumerated.
-                s1Matches = session.Query<Match>().ToList().Where(g => g.Stage.StageId == Constants.STAGE_ID);
-                foreach (Match m in s1Matches)
+                matches = session.Query<Match>().ToList().Where(g => g.Stage.StageId == Constants.STAGE_ID);
+                foreach (Match m in matches)
                 {
                     //put the teams involved in this match into groups, add id number so they can be indexed
                     if (!this.Teams.Contains(m.HomeTeam))
@@ -69,25 +69,25 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 }
 
                 // put the matches in datetime date order
-                s1Matches = s1Matches.OrderBy(m => m.DateAndTime);
+                matches = matches.OrderBy(m => m.DateAndTime);
 
                 //loop through sorted matches, add them to the matches group in date order
-                foreach (Match m in s1Matches)
+                foreach (Match m in matches)
                 {
                     this.Matches.Add(m);
                 }
 
                 this.NoTeams = Teams.Count();
-                this.NoMatches = s1Matches.Count();
+                this.NoMatches = matches.Count();
                 // The most matches any team plays, so every team's rounds fit. With 20 teams
                 // playing each other twice in 380 matches this gives 38.
-                this.NoRounds = Teams.Max(t => s1Matches.Count(m => m.HomeTeam == t || m.AwayTeam == t));
+                this.NoRounds = Teams.Max(t => matches.Count(m => m.HomeTeam == t || m.AwayTeam == t));
 
-                s1TeamMatches = session.Query<TeamMatch>().ToList()
+                teamMatches = session.Query<TeamMatch>().ToList()
                     .Where(tm => tm.Match.Stage.StageId == Constants.STAGE_ID);
                 // Distinct drops repeated rows, so each team-match is added to the running totals
                 // only once.
-                foreach(TeamMatch tm in s1TeamMatches.Distinct())
+                foreach(TeamMatch tm in teamMatches.Distinct())
                 {
                     this.TeamMatches.Add(tm);
                 }
@@ -98,20 +98,20 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 // A cross join of all players against this stage's player-match rows, keeping
                 // players who played at least once. Duplicates are removed when the dictionary is
                 // filled below.
-                s1Players = (session.Query<Player>().ToList().SelectMany(p => playerMatches, (p, pm) => new { p, pm })
+                players = (session.Query<Player>().ToList().SelectMany(p => playerMatches, (p, pm) => new { p, pm })
                     .Where(a => a.p.PlayerId == a.pm.Player.PlayerId)
                     .Select(a => a.p));
                 foreach (PlayerMatch pm in playerMatches.Distinct())
                 {
                     this.PlayerMatches.Add(pm);
                 }
-                foreach (Player p in s1Players.Distinct())
+                foreach (Player p in players.Distinct())
                 {
                     this.PlayerDictionary.Add(p.PlayerId, new PlayerIndividual() { Id = p.PlayerId });
                 }
 
-                s1ProbableLineUps = session.Query<ProbableLineUp>().ToList().Where(pl => pl.Match.Stage.StageId == Constants.STAGE_ID);
-                foreach (ProbableLineUp pl in s1ProbableLineUps)
+                probableLineUps = session.Query<ProbableLineUp>().ToList().Where(pl => pl.Match.Stage.StageId == Constants.STAGE_ID);
+                foreach (ProbableLineUp pl in probableLineUps)
                 {
                     // A line-up belongs to whichever side its team matches. Add throws if two
                     // line-ups for the same match and side exist. A line-up for neither side is
@@ -478,43 +478,43 @@ namespace FootballPredictions.JAGS.RueSalvesen
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
             
-            var GoalMx = (Matrix<double>)new double[matchNumber, 2];
-            var TeamMx = (Matrix<double>)new double[matchNumber, 2];
-            var DayMx = (Matrix<double>)new double[NoTeams, NoRounds];
-            var RoundMx = (Matrix<double>)new double[matchNumber, 2];
+            var goalMatchMx = (Matrix<double>)new double[matchNumber, 2];
+            var teamMatchMx = (Matrix<double>)new double[matchNumber, 2];
+            var daysMatchMx = (Matrix<double>)new double[NoTeams, NoRounds];
+            var roundMatchMx = (Matrix<double>)new double[matchNumber, 2];
 
             for (int matchCount = 0; matchCount < matchNumber; matchCount++)
             {
-                GoalMx[matchCount, 0] = this.GoalMx[matchCount, 0];
-                GoalMx[matchCount, 1] = this.GoalMx[matchCount, 1];
+                goalMatchMx[matchCount, 0] = this.GoalMx[matchCount, 0];
+                goalMatchMx[matchCount, 1] = this.GoalMx[matchCount, 1];
 
-                TeamMx[matchCount, 0] = this.TeamMx[matchCount, 0];
-                TeamMx[matchCount, 1] = this.TeamMx[matchCount, 1];
+                teamMatchMx[matchCount, 0] = this.TeamMx[matchCount, 0];
+                teamMatchMx[matchCount, 1] = this.TeamMx[matchCount, 1];
 
-                RoundMx[matchCount, 0] = this.RoundMx[matchCount, 0];
-                RoundMx[matchCount, 1] = this.RoundMx[matchCount, 1];
+                roundMatchMx[matchCount, 0] = this.RoundMx[matchCount, 0];
+                roundMatchMx[matchCount, 1] = this.RoundMx[matchCount, 1];
             }
 
             // The last included match becomes the one to predict. NaN marks its goals as
             // unobserved, so the sampler draws them instead of conditioning on them. matchNumber
             // must be at least 1.
-            GoalMx[matchNumber - 1, 0] = double.NaN;
-            GoalMx[matchNumber - 1, 1] = double.NaN;
+            goalMatchMx[matchNumber - 1, 0] = double.NaN;
+            goalMatchMx[matchNumber - 1, 1] = double.NaN;
 
 
             for (int roundCount = 0; roundCount < NoRounds; roundCount++)
             {
                 for (int teamCount = 0; teamCount < NoTeams; teamCount++)
                 {
-                    DayMx[teamCount, roundCount] = this.DayMx[teamCount, roundCount];
+                    daysMatchMx[teamCount, roundCount] = this.DayMx[teamCount, roundCount];
                 }
             }
 
             JagsData jdat = new JagsData();
-            jdat.Add("team", TeamMx);
-            jdat.Add("round", RoundMx);
-            jdat.Add("days", DayMx);
-            jdat.Add("goalsScored", GoalMx);
+            jdat.Add("team", teamMatchMx);
+            jdat.Add("round", roundMatchMx);
+            jdat.Add("days", daysMatchMx);
+            jdat.Add("goalsScored", goalMatchMx);
             jdat.Add("noMatches", matchNumber);
             jdat.Add("noRounds", NoRounds);
             jdat.Add("noTeams", NoTeams);

@@ -105,8 +105,8 @@ namespace FootballPredictions.JAGS.RueSalvesen
             DayMx = new double[NoTeams, NoRounds];
             AttackScaleMx = new double[NoTeams, NoRounds];
 
-            int[] teamGoalsScoredDictionary = new int[NoTeams];
-            int[] teamGoalsConcededDictionary = new int[NoTeams];
+            int[] teamGoalsScored = new int[NoTeams];
+            int[] teamGoalsConceded = new int[NoTeams];
 
             StartTime = Matches.First().DateAndTime.Ticks;
 
@@ -205,8 +205,8 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 // Goals per 90-minute block played before this match: (rounds already played) × 90
                 // minutes, with a floor of 1 so that a team's first match divides by 1 instead of
                 // 0. For example, 6 goals after 4 earlier matches gives 6 / 360 ≈ 0.0167.
-                double homeScore = teamGoalsScoredDictionary[homeIdx] / Math.Max(1, (roundCounter[homeIdx] - 1) * 90.0);
-                double awayScore = teamGoalsScoredDictionary[awayIdx] / Math.Max(1, (roundCounter[awayIdx] - 1) * 90.0);
+                double homeScore = teamGoalsScored[homeIdx] / Math.Max(1, (roundCounter[homeIdx] - 1) * 90.0);
+                double awayScore = teamGoalsScored[awayIdx] / Math.Max(1, (roundCounter[awayIdx] - 1) * 90.0);
 
                 // The ratio compares the lineup's per-minute scoring with the team's own rate. A
                 // team that has not scored yet gets a neutral 1.0 so the division never runs by
@@ -240,11 +240,11 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 // Team and player totals are updated only after this match's scale is written.
                 // Every scale therefore uses results from earlier matches only, and moving this
                 // update above the scale would let the match's own goals into its forecast.
-                teamGoalsScoredDictionary[homeIdx] += match.HomeGoals;
-                teamGoalsScoredDictionary[awayIdx] += match.AwayGoals;
+                teamGoalsScored[homeIdx] += match.HomeGoals;
+                teamGoalsScored[awayIdx] += match.AwayGoals;
 
-                teamGoalsConcededDictionary[awayIdx] += match.HomeGoals;
-                teamGoalsConcededDictionary[homeIdx] += match.AwayGoals;
+                teamGoalsConceded[awayIdx] += match.HomeGoals;
+                teamGoalsConceded[homeIdx] += match.AwayGoals;
 
                 i++;
             }
@@ -332,43 +332,43 @@ namespace FootballPredictions.JAGS.RueSalvesen
             // The JAGS data is sized for the stage's NoRounds, the columns of DayMx.
             int timeRight = NoRounds;
 
-            Matrix<double> matchMx = new double[matchNumber, 2],
-                            midMx = new double[matchNumber, 2],
-                            weekMx = new double[matchNumber, 2],
-                            dayMx = new double[NoTeams, timeRight];
+            Matrix<double> goalMatchMx = new double[matchNumber, 2],
+                            teamMatchMx = new double[matchNumber, 2],
+                            roundMatchMx = new double[matchNumber, 2],
+                            daysMatchMx = new double[NoTeams, timeRight];
 
             int i;
             for (i = 0; i < matchNumber; i++)
             {
-                matchMx[i, 0] = GoalMx[i, 0];
-                matchMx[i, 1] = GoalMx[i, 1];
+                goalMatchMx[i, 0] = GoalMx[i, 0];
+                goalMatchMx[i, 1] = GoalMx[i, 1];
 
-                midMx[i, 0] = TeamMx[i, 0];
-                midMx[i, 1] = TeamMx[i, 1];
+                teamMatchMx[i, 0] = TeamMx[i, 0];
+                teamMatchMx[i, 1] = TeamMx[i, 1];
 
-                weekMx[i, 0] = RoundMx[i, 0];
-                weekMx[i, 1] = RoundMx[i, 1];
+                roundMatchMx[i, 0] = RoundMx[i, 0];
+                roundMatchMx[i, 1] = RoundMx[i, 1];
             }
 
             // Missing data for the last match..
-            matchMx[matchNumber - 1, 0] = Double.NaN;
-            matchMx[matchNumber - 1, 1] = Double.NaN;
+            goalMatchMx[matchNumber - 1, 0] = Double.NaN;
+            goalMatchMx[matchNumber - 1, 1] = Double.NaN;
 
             int j;
             for (i = 0; i < timeRight; i++)
             {
                 for (j = 0; j < NoTeams; j++)
                 {
-                    dayMx[j, i] = DayMx[j, i];
+                    daysMatchMx[j, i] = DayMx[j, i];
                 }
             }
 
             JagsData data = new JagsData();
 
-            data.Add("team", midMx);
-            data.Add("round", weekMx);
-            data.Add("days", dayMx);
-            data.Add("goalsScored", matchMx);
+            data.Add("team", teamMatchMx);
+            data.Add("round", roundMatchMx);
+            data.Add("days", daysMatchMx);
+            data.Add("goalsScored", goalMatchMx);
             data.Add("noMatches", matchNumber);
             data.Add("noRounds", timeRight);
             data.Add("noTeams", NoTeams);

@@ -193,24 +193,24 @@ namespace FootballPredictions.JAGS.RueSalvesen
                 {
                     // IndexOf returns a 0-based index. The +1 below is there because JAGS indexes
                     // from 1.
-                    int HomeTeam = Teams.IndexOf(match.HomeTeam);
-                    int AwayTeam = Teams.IndexOf(match.AwayTeam);
+                    int homeIndex = Teams.IndexOf(match.HomeTeam);
+                    int awayIndex = Teams.IndexOf(match.AwayTeam);
 
                     // Update games played
-                    gamesPlayed[HomeTeam]     = gamesPlayed[HomeTeam] + 1;
-                    gamesPlayed[AwayTeam]     = gamesPlayed[AwayTeam] + 1;
+                    gamesPlayed[homeIndex]     = gamesPlayed[homeIndex] + 1;
+                    gamesPlayed[awayIndex]     = gamesPlayed[awayIndex] + 1;
 
                     // Add to team matrix
-                    this.TeamMx[matchNo, 0]    = (int)HomeTeam + 1;
-                    this.TeamMx[matchNo, 1]    = (int)AwayTeam + 1;
+                    this.TeamMx[matchNo, 0]    = (int)homeIndex + 1;
+                    this.TeamMx[matchNo, 1]    = (int)awayIndex + 1;
 
                     // Add to current round matrix
-                    this.RoundMx[matchNo, 0]   = gamesPlayed[HomeTeam];
-                    this.RoundMx[matchNo, 1]   = gamesPlayed[AwayTeam];
+                    this.RoundMx[matchNo, 0]   = gamesPlayed[homeIndex];
+                    this.RoundMx[matchNo, 1]   = gamesPlayed[awayIndex];
 
                     // Add to round time matrix
-                    DayMx[HomeTeam, (int)(gamesPlayed[HomeTeam] - 1)]     = new TimeSpan(match.DateAndTime.Ticks - StartTime).Days;
-                    DayMx[AwayTeam, (int)(gamesPlayed[AwayTeam] - 1)]     = new TimeSpan(match.DateAndTime.Ticks - StartTime).Days;
+                    DayMx[homeIndex, (int)(gamesPlayed[homeIndex] - 1)]     = new TimeSpan(match.DateAndTime.Ticks - StartTime).Days;
+                    DayMx[awayIndex, (int)(gamesPlayed[awayIndex] - 1)]     = new TimeSpan(match.DateAndTime.Ticks - StartTime).Days;
 
                     // Add to goal matrix
                     this.GoalMx[matchNo, 0]    = match.HomeGoals;

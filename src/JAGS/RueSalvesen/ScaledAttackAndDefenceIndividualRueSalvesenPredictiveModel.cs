@@ -113,7 +113,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
 
           PlayerIndividual currentPlayer = PlayerIndividuals.Last();
-          IEnumerable<PlayerMatch> pmaux = session.Query<PlayerMatch>().ToList().Where(pm => pm.Player.PlayerId == currentPlayer.Id);
+          IEnumerable<PlayerMatch> playerMatchesOfPlayer = session.Query<PlayerMatch>().ToList().Where(pm => pm.Player.PlayerId == currentPlayer.Id);
 
           foreach (Match match in gameListQuery)
           {
@@ -126,7 +126,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
             matchcount++;
           }
           
-          foreach (PlayerMatch pm in pmaux)
+          foreach (PlayerMatch pm in playerMatchesOfPlayer)
           {
             // The row count is fixed at 380. A player's match row is found by id search, and only
             // the first hit is used.
@@ -184,22 +184,22 @@ namespace FootballPredictions.JAGS.RueSalvesen
       
       foreach(Match match in Matches)
       {
-        int homeTeam = Teams.IndexOf(match.HomeTeam);
-        int awayTeam = Teams.IndexOf(match.AwayTeam);
+        int homeIndex = Teams.IndexOf(match.HomeTeam);
+        int awayIndex = Teams.IndexOf(match.AwayTeam);
         
-        roundNumber[homeTeam]++;
-        roundNumber[awayTeam]++;
+        roundNumber[homeIndex]++;
+        roundNumber[awayIndex]++;
         
         // Team indices are shifted to start at 1 for the sampler's indexing.
-        TeamMx[j, 0] = homeTeam + 1;
-        TeamMx[j, 1] = awayTeam + 1;
+        TeamMx[j, 0] = homeIndex + 1;
+        TeamMx[j, 1] = awayIndex + 1;
         // The round number is each team's own count of matches played so far, not a league-wide
         // round.
-        RoundMx[j, 0] = roundNumber[homeTeam];
-        RoundMx[j, 1] = roundNumber[awayTeam];
+        RoundMx[j, 0] = roundNumber[homeIndex];
+        RoundMx[j, 1] = roundNumber[awayIndex];
         // The value is whole days since the season's first match. The first match gives 0.
-        DayMx[homeTeam, (int)(roundNumber[homeTeam] - 1)] = new TimeSpan(match.DateAndTime.Ticks - StartTime).Days;
-        DayMx[awayTeam, (int)(roundNumber[awayTeam] - 1)] = new TimeSpan(match.DateAndTime.Ticks - StartTime).Days;
+        DayMx[homeIndex, (int)(roundNumber[homeIndex] - 1)] = new TimeSpan(match.DateAndTime.Ticks - StartTime).Days;
+        DayMx[awayIndex, (int)(roundNumber[awayIndex] - 1)] = new TimeSpan(match.DateAndTime.Ticks - StartTime).Days;
         GoalMx[j, 0] = match.HomeGoals;
         GoalMx[j, 1] = match.AwayGoals;
 
@@ -272,8 +272,8 @@ namespace FootballPredictions.JAGS.RueSalvesen
             Match = match}, j);
         }
 
-        double teamAttackHome = CalculateTeamAttackContribution(Teams[homeTeam], j);
-        double teamAttackAway = CalculateTeamAttackContribution(Teams[awayTeam], j);
+        double teamAttackHome = CalculateTeamAttackContribution(Teams[homeIndex], j);
+        double teamAttackAway = CalculateTeamAttackContribution(Teams[awayIndex], j);
 
         // The scale compares the fielded eleven's per-minute attacking output with the team's own
         // output up to this match. For example, a line-up value of 0.12 against a team value of
@@ -284,13 +284,13 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
         // A zero scale means nobody in the line-up has recorded any output, so the neutral 1.0 is
         // used to keep the sampler's attack term from collapsing to zero.
-        AttackScaleMx[homeTeam, (int)roundNumber[homeTeam] - 1] = homescale == 0.0 ? 1.0 : homescale;
-        AttackScaleMx[awayTeam, (int)roundNumber[awayTeam] - 1] = awayscale == 0.0 ? 1.0 : awayscale;
+        AttackScaleMx[homeIndex, (int)roundNumber[homeIndex] - 1] = homescale == 0.0 ? 1.0 : homescale;
+        AttackScaleMx[awayIndex, (int)roundNumber[awayIndex] - 1] = awayscale == 0.0 ? 1.0 : awayscale;
 
-        goalsFor[homeTeam] += match.HomeGoals;
-        goalsFor[awayTeam] += match.AwayGoals;
-        goalsAgainst[awayTeam] += match.HomeGoals;
-        goalsAgainst[homeTeam]+= match.AwayGoals;
+        goalsFor[homeIndex] += match.HomeGoals;
+        goalsFor[awayIndex] += match.AwayGoals;
+        goalsAgainst[awayIndex] += match.HomeGoals;
+        goalsAgainst[homeIndex]+= match.AwayGoals;
         
         j++;
       }
@@ -340,7 +340,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
     {
       foreach (PlayerIndividual pi in PlayerIndividuals)
       {
-        int apg = 0, tsp = 0, tp = 0, tm = 0;
+        int goals = 0, scoringAttempts = 0, passes = 0, minutes = 0;
 
         if (player.PlayerId == pi.Id)
         {
@@ -348,17 +348,17 @@ namespace FootballPredictions.JAGS.RueSalvesen
           // This relies on rows being in date order.
           for (int i = 0; i < matchidx; i++)
           {
-            apg += pi.Goals[i, 1];
-            tsp += pi.TotalScoringAtt[i, 1];
-            tp += pi.TotalPass[i, 1];
-            tm += pi.Matches[i, 1];
+            goals += pi.Goals[i, 1];
+            scoringAttempts += pi.TotalScoringAtt[i, 1];
+            passes += pi.TotalPass[i, 1];
+            minutes += pi.Matches[i, 1];
           }
 
           // Goals count fully, shots count one fifth and passes one twentieth, and the total is
           // divided by minutes. For example, 2 goals, 10 shots, 200 passes and 180 minutes give (2
           // + 2 + 10) / 180 ≈ 0.078.
-          double valuable = (double)(apg + (tsp / 5.0) + (tp / 20.0)) / Math.Max(1,tm);
-          return valuable;
+          double contribution = (double)(goals + (scoringAttempts / 5.0) + (passes / 20.0)) / Math.Max(1,minutes);
+          return contribution;
         }
       }
 
@@ -369,23 +369,23 @@ namespace FootballPredictions.JAGS.RueSalvesen
     {
       foreach (TeamIndividual ti in TeamIndividuals)
       {
-        int apg = 0, tsp = 0, tp = 0, tm = 0;
+        int goals = 0, scoringAttempts = 0, passes = 0, minutes = 0;
 
         if (team.TeamId == ti.Id)
         {
           for (int i = 0; i < matchidx; i++)
           {
-            apg += ti.Goals[i, 1];
-            tsp += ti.TotalScoringAtt[i, 1];
-            tp += ti.TotalPass[i, 1];
-            tm += ti.Matches[i, 1];
+            goals += ti.Goals[i, 1];
+            scoringAttempts += ti.TotalScoringAtt[i, 1];
+            passes += ti.TotalPass[i, 1];
+            minutes += ti.Matches[i, 1];
           }
 
           // Shots weigh 1/1.5 here, not 1/5 as for players, and minutes come from the 90 stored
           // per match. For example, 3 goals, 15 shots, 900 passes over two matches give (3 + 10 +
           // 45) / 180 ≈ 0.32.
-          double valuable = (double)(apg + (tsp / 1.5) + (tp / 20.0)) / Math.Max(1,tm);
-          return valuable;
+          double contribution = (double)(goals + (scoringAttempts / 1.5) + (passes / 20.0)) / Math.Max(1,minutes);
+          return contribution;
         }
       }
 

@@ -151,7 +151,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
             StartTime = Matches.First().DateAndTime.Ticks;
 
             // Used for roundNumber = roundNumber + 1;
-            var lineNumber = new double[NoTeams];
+            var roundNumber = new double[NoTeams];
             // Row index into the per-match matrices; it follows Matches, which is already sorted
             // by date.
             int currentMatchIndex = 0;
@@ -160,21 +160,21 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 var currentMatch = match;
                 int homeIndex = Teams.IndexOf(currentMatch.HomeTeam);
                 int awayIndex = Teams.IndexOf(currentMatch.AwayTeam);
-                // lineNumber counts games played per team, so after the increment it is the team's
+                // roundNumber counts games played per team, so after the increment it is the team's
                 // 1-based round for this match.
-                lineNumber[homeIndex]++;
-                lineNumber[awayIndex]++;
+                roundNumber[homeIndex]++;
+                roundNumber[awayIndex]++;
 
                 TeamMx[currentMatchIndex, 0] = homeIndex + 1;
                 TeamMx[currentMatchIndex, 1] = awayIndex + 1;
 
-                RoundMx[currentMatchIndex, 0] = lineNumber[homeIndex];
-                RoundMx[currentMatchIndex, 1] = lineNumber[awayIndex];
+                RoundMx[currentMatchIndex, 0] = roundNumber[homeIndex];
+                RoundMx[currentMatchIndex, 1] = roundNumber[awayIndex];
 
                 // Days since the season's first match, stored in the team's zero-based round
                 // column; the time model uses gaps between these.
-                DayMx[homeIndex, (int)(lineNumber[homeIndex] - 1)] = new TimeSpan(currentMatch.DateAndTime.Ticks - StartTime).Days;
-                DayMx[awayIndex, (int)(lineNumber[awayIndex] - 1)] = new TimeSpan(currentMatch.DateAndTime.Ticks - StartTime).Days;
+                DayMx[homeIndex, (int)(roundNumber[homeIndex] - 1)] = new TimeSpan(currentMatch.DateAndTime.Ticks - StartTime).Days;
+                DayMx[awayIndex, (int)(roundNumber[awayIndex] - 1)] = new TimeSpan(currentMatch.DateAndTime.Ticks - StartTime).Days;
 
                 // goals scored in home / away match
                 GoalMx[currentMatchIndex, 0] = currentMatch.HomeGoals;
@@ -243,18 +243,18 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                     }, currentMatchIndex);
                 }
                 // Goals per minute so far: goals before this match over games played including
-                // this one times 90, e.g. 12 goals, lineNumber 10 gives 12 / 900.
-                var attackMx1 = totalgoalsscored[homeIndex] / (double)Math.Max(1, lineNumber[homeIndex] * 90);
-                var attackMx2 = totalgoalsscored[awayIndex] / (double)Math.Max(1, lineNumber[awayIndex] * 90);
+                // this one times 90, e.g. 12 goals, roundNumber 10 gives 12 / 900.
+                var homeGoalRate = totalgoalsscored[homeIndex] / (double)Math.Max(1, roundNumber[homeIndex] * 90);
+                var awayGoalRate = totalgoalsscored[awayIndex] / (double)Math.Max(1, roundNumber[awayIndex] * 90);
 
                 // The lineup rating relative to the team's rate; a team with no goals yet gets 1.
-                var temp1 = attackMx1 == 0 ? 1 : homestartingEleven / attackMx1;
-                var temp2 = attackMx2 == 0 ? 1 : awaystartingEleven / attackMx2;
+                var homeScale = homeGoalRate == 0 ? 1 : homestartingEleven / homeGoalRate;
+                var awayScale = awayGoalRate == 0 ? 1 : awaystartingEleven / awayGoalRate;
 
                 // A zero rating becomes 1 so that log(scale) in the model is 0 rather than minus
                 // infinity.
-                AttackScaleMx[homeIndex, (int)lineNumber[homeIndex]-1] = temp1 == 0 ? 1 : temp1;
-                AttackScaleMx[awayIndex, (int)lineNumber[awayIndex]-1] = temp2 == 0 ? 1 : temp2;
+                AttackScaleMx[homeIndex, (int)roundNumber[homeIndex]-1] = homeScale == 0 ? 1 : homeScale;
+                AttackScaleMx[awayIndex, (int)roundNumber[awayIndex]-1] = awayScale == 0 ? 1 : awayScale;
 
                 // Totals are updated after the scale is computed, so a match's own goals never
                 // feed its own scale.
@@ -316,19 +316,19 @@ namespace FootballPredictions.JAGS.RueSalvesen {
         private double CalculatePlayerAttackContribution(Player player, int matchidx) {
             // Assign scaling factor based on attack strength of individual players
             foreach (var currentPlayer in Players) {
-                var totgoals1 = 0;
-                var totscoringatt = 0;
-                var totpass = 0;
-                var playedmach = 0;
+                var totalGoals = 0;
+                var totalScoringAtt = 0;
+                var totalPass = 0;
+                var minutesPlayed = 0;
                 if (player.PlayerId == currentPlayer.Id) {
                     // Only earlier matches count, not the one being predicted.
                     for (int m = 0; m < matchidx; m++) {
-                        totgoals1 += currentPlayer.Goals[m, 1];
-                        totscoringatt += currentPlayer.TotalScoringAtt[m, 1];
-                        totpass += currentPlayer.TotalPass[m, 1];
-                        playedmach += currentPlayer.Matches[m, 1];
+                        totalGoals += currentPlayer.Goals[m, 1];
+                        totalScoringAtt += currentPlayer.TotalScoringAtt[m, 1];
+                        totalPass += currentPlayer.TotalPass[m, 1];
+                        minutesPlayed += currentPlayer.Matches[m, 1];
                     }
-                    var unweightedContribution = (totgoals1 + totscoringatt + totpass) / (double)Math.Max(1, playedmach);
+                    var unweightedContribution = (totalGoals + totalScoringAtt + totalPass) / (double)Math.Max(1, minutesPlayed);
                     return unweightedContribution;
                 }
             }

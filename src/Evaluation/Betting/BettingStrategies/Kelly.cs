@@ -23,14 +23,14 @@ namespace FootballPredictions.Evaluation.Betting.BettingStrategies
                     .Where(
                         o => o.Match.MatchId == match.MatchId && o.Bookmaker.BookmakerId == Bookmaker.BookmakerId);
                 var odds = oddsForMatch.First();
-                var tmp = new double[3];
-                tmp[0] = Constants.UNIT*(prediction.HomeProbability*(odds.HomeOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.HomeOdds*Constants.UNIT - Constants.UNIT);
-                tmp[1] = Constants.UNIT*(prediction.DrawProbability*(odds.DrawOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.DrawOdds*Constants.UNIT - Constants.UNIT);
-                tmp[2] = Constants.UNIT*(prediction.AwayProbability*(odds.AwayOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.AwayOdds*Constants.UNIT - Constants.UNIT);
-                tmp[0] = tmp[0] > Math.Max(Math.Max(tmp[1], tmp[2]), 0) ? tmp[0] : 0;
-                tmp[1] = tmp[1] > Math.Max(tmp[0], tmp[2]) ? tmp[1] : 0;
-                tmp[2] = tmp[2] > Math.Max(tmp[0], tmp[1]) ? tmp[2] : 0;
-                CalculateReturn(match.Result, odds, prediction, tmp);
+                var betsPlaced = new double[3];
+                betsPlaced[0] = Constants.UNIT*(prediction.HomeProbability*(odds.HomeOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.HomeOdds*Constants.UNIT - Constants.UNIT);
+                betsPlaced[1] = Constants.UNIT*(prediction.DrawProbability*(odds.DrawOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.DrawOdds*Constants.UNIT - Constants.UNIT);
+                betsPlaced[2] = Constants.UNIT*(prediction.AwayProbability*(odds.AwayOdds*Constants.UNIT - Constants.UNIT + 1) - 1)/(odds.AwayOdds*Constants.UNIT - Constants.UNIT);
+                betsPlaced[0] = betsPlaced[0] > Math.Max(Math.Max(betsPlaced[1], betsPlaced[2]), 0) ? betsPlaced[0] : 0;
+                betsPlaced[1] = betsPlaced[1] > Math.Max(betsPlaced[0], betsPlaced[2]) ? betsPlaced[1] : 0;
+                betsPlaced[2] = betsPlaced[2] > Math.Max(betsPlaced[0], betsPlaced[1]) ? betsPlaced[2] : 0;
+                CalculateReturn(match.Result, odds, prediction, betsPlaced);
             }
         }
     }

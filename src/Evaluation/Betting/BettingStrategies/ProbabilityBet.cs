@@ -23,16 +23,16 @@ namespace FootballPredictions.Evaluation.Betting.BettingStrategies
                     .Where(
                         o => o.Match.MatchId == match.MatchId && o.Bookmaker.BookmakerId == Bookmaker.BookmakerId);
                 var odds = oddsForMatch.First();
-                var tmp = new double[3];
+                var betsPlaced = new double[3];
 
                 if (prediction.DrawProbability > 0.267)
-                    tmp[1] = Constants.UNIT;
+                    betsPlaced[1] = Constants.UNIT;
                 else if (prediction.AwayProbability > 0.246)
-                    tmp[2] = Constants.UNIT;
+                    betsPlaced[2] = Constants.UNIT;
                 else
-                    tmp[0] = Constants.UNIT;
+                    betsPlaced[0] = Constants.UNIT;
 
-                CalculateReturn(match.Result, odds, prediction, tmp);
+                CalculateReturn(match.Result, odds, prediction, betsPlaced);
             }
         }
     }

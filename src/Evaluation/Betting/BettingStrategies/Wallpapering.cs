@@ -23,18 +23,18 @@ namespace FootballPredictions.Evaluation.Betting.BettingStrategies
                     .Where(
                         o => o.Match.MatchId == match.MatchId && o.Bookmaker.BookmakerId == Bookmaker.BookmakerId);
                 var odds = oddsForMatch.First();
-                var tmp = new double[3];
+                var betsPlaced = new double[3];
 
                 if (prediction.DrawProbability > 0.27)
-                    tmp[1] = Constants.UNIT;
+                    betsPlaced[1] = Constants.UNIT;
 
                 else if (prediction.HomeProbability > System.Math.Max(prediction.DrawProbability, prediction.AwayProbability))
-                    tmp[0] = Constants.UNIT;
+                    betsPlaced[0] = Constants.UNIT;
 
                 else if (prediction.AwayProbability > System.Math.Max(prediction.HomeProbability, prediction.DrawProbability))
-                    tmp[2] = Constants.UNIT;
+                    betsPlaced[2] = Constants.UNIT;
 
-                CalculateReturn(match.Result, odds, prediction, tmp);
+                CalculateReturn(match.Result, odds, prediction, betsPlaced);
             }
         }
     }
