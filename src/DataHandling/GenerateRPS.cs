@@ -93,9 +93,8 @@ namespace FootballPredictions.DataHandling
             //write every RPS in file, with iter as index on the x-axis
             if (Constants.SEASON_SIMULATION)
             {
-                foreach (double rps_ in rpss)
+                foreach (double rps in rpss)
                 {
-                    double rps = (double)rps_;
                     // The first SIZE_OF_TRAINING_SET scores are skipped, so x starts at 1;
                     // e.g. with a training set of 100, score 101 is plotted at x = 1.
                     if (iter >= Constants.SIZE_OF_TRAINING_SET)
@@ -119,9 +118,8 @@ namespace FootballPredictions.DataHandling
             }
             else
             {
-                foreach (double rps_ in rpss)
+                foreach (double rps in rpss)
                 {
-                    double rps = (double)rps_;
                     outFile.WriteLine("(" + iter + "," +
                        rps.ToString(CultureInfo.GetCultureInfo("en-GB")) + ")");
                     iter++;

@@ -75,7 +75,7 @@ namespace FootballPredictions.JAGS
 
                     // The handler is created only for the work its constructor does; the object
                     // itself is not kept.
-                    JAGSMatchOutputHandler jagsOutputHandlerMatch = new JAGSMatchOutputHandler(model, matchNumber, simulation);
+                    new JAGSMatchOutputHandler(model, matchNumber, simulation);
                 }   
             }
             else
@@ -102,7 +102,7 @@ namespace FootballPredictions.JAGS
                 // Run JAGS
                 JagsWrapper.Run(simulationRun, parser);
 
-                JAGSSeasonOutputHandler jagsOutputHandlerSeason = new JAGSSeasonOutputHandler(model, simulation);
+                new JAGSSeasonOutputHandler(model, simulation);
             }
 
             if (Constants.SIMULATE_BETS)

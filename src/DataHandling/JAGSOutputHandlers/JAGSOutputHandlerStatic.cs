@@ -154,8 +154,6 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
         {
             using (ISession session = NHibernateConfig.OpenSession())
             {
-                Type modelType = Model.GetType();
-
                 int[] teamNoRounds = new int[Model.NoTeams];
 
                 object simulationId;
@@ -163,7 +161,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                 {
                     // Each run saves a new Simulation row; running it twice gives duplicate
                     // simulations with separate predictions.
-                    simulationId = session.Save(new Simulation { Name = modelType.Name });
+                    simulationId = session.Save(new Simulation { Name = Model.GetType().Name });
                     transaction.Commit();
                 }
                 

@@ -171,13 +171,12 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
             // A single session is used for all matches, with each step in its own transaction.
             using (ISession session = NHibernateConfig.OpenSession())
             {
-                PredictiveModel model = this.Model;
                 // Counts the matches each team has played so far, which gives the round index for
                 // its strength; this assumes matches are in the same order the model used for
                 // rounds.
-                int[] teamNoRounds = new int[model.NoTeams];
-                List<Team> teams = model.Teams;
-                List<Match> matches = model.Matches;
+                int[] teamNoRounds = new int[Model.NoTeams];
+                List<Team> teams = Model.Teams;
+                List<Match> matches = Model.Matches;
                 foreach (Match match in matches)
                 {
                     // IndexOf returns the first equal element, so duplicate entries in matches or

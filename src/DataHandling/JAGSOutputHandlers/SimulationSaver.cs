@@ -14,8 +14,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
             using (var session = NHibernateConfig.OpenSession())
             using (var transaction = session.BeginTransaction())
             {
-                var type = model.GetType();
-                var sim = new Simulation { Name = type.Name };
+                var sim = new Simulation { Name = model.GetType().Name };
                 session.Save(sim);
                 transaction.Commit();
                 // Returned after commit with the id assigned by Save, so callers can link

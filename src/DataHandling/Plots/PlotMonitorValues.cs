@@ -203,9 +203,8 @@ namespace FootballPredictions.DataHandling.Plots
                     values[i] = minValue + i*step;
                     valueCounts.Add(values[i], 0);
                 }
-                foreach (var sample in chain)
+                foreach (var value in chain)
                 {
-                    double value = sample;
                     double validValue = 0;
                     // Snaps each sample to the nearer end of its grid interval. Values at or above
                     // the last grid point go to that point. With grid 0, 0.15, 0.30, the value

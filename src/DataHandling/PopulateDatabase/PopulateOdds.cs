@@ -43,7 +43,6 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
 
                     foreach (string s in headers)
                     {
-                        var s2 = s.ToCharArray();
                         // Dropping the last header character leaves the bookmaker code; columns
                         // that are not bookmakers give null and are skipped.
                         var bookmakerId = s.Substring(0, s.Length - 1);
@@ -78,7 +77,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                                 var updatedOdds = session.Get<Mappings.Odds>(odds.OddsId);
 
                                 var number = fields[count];
-                                if (s2.Last().Equals('H'))
+                                if (s.Last().Equals('H'))
                                 {
                                     // An empty cell is stored as 0, which later makes the
                                     // implied-probability division produce infinity.
@@ -92,7 +91,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                                     }
 
                                 }
-                                else if (s2.Last().Equals('D'))
+                                else if (s.Last().Equals('D'))
                                 {
                                     if (number.Equals(""))
                                     {
@@ -104,7 +103,7 @@ namespace FootballPredictions.DataHandling.PopulateDatabase
                                     }
 
                                 }
-                                else if (s2.Last().Equals('A'))
+                                else if (s.Last().Equals('A'))
                                 {
                                     if (number.Equals(""))
                                     {

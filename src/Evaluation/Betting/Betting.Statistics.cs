@@ -47,7 +47,6 @@ namespace FootballPredictions.Evaluation.Betting
         {
             double bankroll = 0;
             double amountInvested = 0;
-            double return_ = 0;
             List<double?> bankrollList = new List<double?>();
             List<double?> investedList = new List<double?>();
             List<double?> returnList = new List<double?>();
@@ -59,13 +58,12 @@ namespace FootballPredictions.Evaluation.Betting
                 // home win, this adds 1.5.
                 bankroll += bets.Sum() * element.Return;
                 amountInvested += bets.Sum();
+                bankrollList.Add(bankroll);
+                investedList.Add(amountInvested);
                 // The bankroll is the profit so far, so this is the return in percent of the amount
                 // invested; amountInvested is 0 until the first stake is placed, and the ratio is
                 // NaN until then.
-                return_ = (bankroll / amountInvested) * 100;
-                bankrollList.Add(bankroll);
-                investedList.Add(amountInvested);
-                returnList.Add(return_);
+                returnList.Add((bankroll / amountInvested) * 100);
             }
 
             List<Bet> batch = new List<Bet>();

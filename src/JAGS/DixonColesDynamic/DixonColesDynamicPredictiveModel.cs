@@ -112,12 +112,10 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             // model: the results of all matches up to the given match,
             // with the result of that match left unobserved.
             Matrix<double> goalsScored = new double[matchNumber, 2];
-            // The stage's own number of rounds, as in the season data.
-            int newNoRounds = NoRounds;
             Matrix<double> teamMXNEW = new double[matchNumber, 2];
             Matrix<double> roundMXNEW = new double[matchNumber, 2];
             Matrix<double> scheduleMXNEW = new double[matchNumber, 4];
-            Matrix<double> sortedGameMXNEW = new double[NoTeams, newNoRounds];
+            Matrix<double> sortedGameMXNEW = new double[NoTeams, NoRounds];
             
             // Takes the first matchNumber matches in date order; matchNumber must be at least 1 or
             // the NaN step below falls outside the array.
@@ -139,7 +137,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             goalsScored[matchNumber - 1, 0] = Double.NaN;
             goalsScored[matchNumber - 1, 1] = Double.NaN;
 
-            for (int round = 0; round < newNoRounds; round++)
+            for (int round = 0; round < NoRounds; round++)
             {
                 for (int team = 0; team < NoTeams; team++)
                 {
@@ -154,7 +152,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             jagsData.Add("schedule", scheduleMXNEW);
             jagsData.Add("goalsScored", goalsScored);
             jagsData.Add("noGames", matchNumber);
-            jagsData.Add("noRounds", newNoRounds);
+            jagsData.Add("noRounds", NoRounds);
             jagsData.Add("noTeams", NoTeams);
 
             return jagsData;

@@ -254,22 +254,16 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
                     // Players listed with zero minutes add neither goals nor minutes.
                     if (pm.MinsPlayed > 0)
                     {
-                        IDictionary<Player, int> pg = PlayerGoalDictionary;
-                        pg[pm.Player] += pm.Goals;
-
-                        IDictionary<Player, int> pmin = PlayerMinutesPlayedDictionary;
-                        pmin[pm.Player] += pm.MinsPlayed;
+                        PlayerGoalDictionary[pm.Player] += pm.Goals;
+                        PlayerMinutesPlayedDictionary[pm.Player] += pm.MinsPlayed;
                     }
                 }
                 foreach (var pm in awayPlayerMatches)
                 {
                     if (pm.MinsPlayed > 0)
                     {
-                        IDictionary<Player, int> pg = PlayerGoalDictionary;
-                        pg[pm.Player] += pm.Goals;
-
-                        IDictionary<Player, int> pmin = PlayerMinutesPlayedDictionary;
-                        pmin[pm.Player] += pm.MinsPlayed;
+                        PlayerGoalDictionary[pm.Player] += pm.Goals;
+                        PlayerMinutesPlayedDictionary[pm.Player] += pm.MinsPlayed;
                     }
                 }
 
@@ -360,14 +354,12 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
             Matrix<double> goalsScored = new double[matchNumber, 2];
-            // The stage's own number of rounds, so the copy reads every SortedGameMx column.
-            var gameMatrixLength = NoRounds;
 
             Matrix<double> teams = new double[matchNumber, 2];
             Matrix<double> round = new double[matchNumber, 2];
             Matrix<double> schedule = new double[matchNumber, 4];
 
-            Matrix<double> sortedGame = new double[NoTeams, gameMatrixLength];
+            Matrix<double> sortedGame = new double[NoTeams, NoRounds];
 
             for (int i = 0; i < matchNumber; i++)
             {
@@ -385,7 +377,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             //hide the result of the last game, which is the one to predict
             goalsScored[matchNumber - 1, 0] = double.NaN;
             goalsScored[matchNumber - 1, 1] = double.NaN;
-            for (int i = 0; i < gameMatrixLength; i++)
+            for (int i = 0; i < NoRounds; i++)
             {
                 for (int j = 0; j < NoTeams; j++)
                 {
@@ -399,7 +391,7 @@ namespace FootballPredictions.JAGS.DixonColesDynamic
             data.Add("goalsScored", goalsScored);
             data.Add("sortedGame", sortedGame);
             data.Add("noGames", matchNumber);
-            data.Add("noRounds", gameMatrixLength);
+            data.Add("noRounds", NoRounds);
             data.Add("noTeams", NoTeams);
             data.Add("scale", AttackScaleMx);
             return data;

@@ -119,7 +119,7 @@ namespace FootballPredictions.JAGS.DixonColesStatic
         public void HandleOutput()
         {
             // Constructed only for its side effects; the instance itself is discarded.
-            var output = new JAGSOutputHandlerStatic(Model);
+            new JAGSOutputHandlerStatic(Model);
         }
     }
 }

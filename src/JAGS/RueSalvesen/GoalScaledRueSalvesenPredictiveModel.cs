@@ -329,13 +329,11 @@ namespace FootballPredictions.JAGS.RueSalvesen
         #region JagsData Methods
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
-            // The JAGS data is sized for the stage's NoRounds, the columns of DayMx.
-            int timeRight = NoRounds;
 
             Matrix<double> goalMatchMx = new double[matchNumber, 2],
                             teamMatchMx = new double[matchNumber, 2],
                             roundMatchMx = new double[matchNumber, 2],
-                            daysMatchMx = new double[NoTeams, timeRight];
+                            daysMatchMx = new double[NoTeams, NoRounds];
 
             int i;
             for (i = 0; i < matchNumber; i++)
@@ -355,7 +353,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
             goalMatchMx[matchNumber - 1, 1] = Double.NaN;
 
             int j;
-            for (i = 0; i < timeRight; i++)
+            for (i = 0; i < NoRounds; i++)
             {
                 for (j = 0; j < NoTeams; j++)
                 {
@@ -370,7 +368,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
             data.Add("days", daysMatchMx);
             data.Add("goalsScored", goalMatchMx);
             data.Add("noMatches", matchNumber);
-            data.Add("noRounds", timeRight);
+            data.Add("noRounds", NoRounds);
             data.Add("noTeams", NoTeams);
             data.Add("scale", AttackScaleMx);
 

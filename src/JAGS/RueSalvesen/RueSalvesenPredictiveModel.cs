@@ -60,14 +60,13 @@ namespace FootballPredictions.JAGS.RueSalvesen
         /// </summary>
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
-            int matchesPlayed    = this.NoRounds;
 
             Matrix<double> teamMatchMx     = new double[matchNumber, 2];
             Matrix<double> goalMatchMx     = new double[matchNumber, 2];
             Matrix<double> roundMatchMx    = new double[matchNumber, 2];
 
             // Copies every round column of DayMx.
-            Matrix<double> daysMatchMx     = new double[this.NoTeams, matchesPlayed];
+            Matrix<double> daysMatchMx     = new double[this.NoTeams, this.NoRounds];
 
 
             // Add known data
@@ -89,7 +88,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
             // result as data.
             goalMatchMx[matchNumber - 1, 1] = double.NaN;
 
-            for (int rnd = 0; rnd < matchesPlayed; rnd++)
+            for (int rnd = 0; rnd < this.NoRounds; rnd++)
             {
                 for (int team = 0; team < this.NoTeams; team++)
                 {
@@ -104,7 +103,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
             data.Add("days", daysMatchMx);
             data.Add("goalsScored", goalMatchMx);
             data.Add("noMatches", matchNumber);
-            data.Add("noRounds", matchesPlayed);
+            data.Add("noRounds", this.NoRounds);
             data.Add("noTeams", this.NoTeams);
 
             return data;

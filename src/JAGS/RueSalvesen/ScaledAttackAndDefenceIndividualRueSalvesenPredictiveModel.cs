@@ -424,12 +424,10 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
     public override JagsData GetMatchSpecificJagsData(int matchNumber)
     {
-      // The stage's own number of rounds, the columns of DayMx.
-      int noRounds = NoRounds;
       Matrix<double> newGoalMx = (Matrix<double>)new double[matchNumber, 2];
       Matrix<double> newTeamMx = (Matrix<double>)new double[matchNumber, 2];
       Matrix<double> newRoundMx = (Matrix<double>)new double[matchNumber, 2];
-      Matrix<double> newDayMx = (Matrix<double>)new double[NoTeams, noRounds];
+      Matrix<double> newDayMx = (Matrix<double>)new double[NoTeams, NoRounds];
 
       // Only the first matchNumber matches are passed on, so later fixtures are left out of the
       // data entirely.
@@ -447,7 +445,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
       newGoalMx[matchNumber-1, 0] = Double.NaN;
       newGoalMx[matchNumber-1, 1] = Double.NaN;
 
-      for (int j = 0; j < noRounds; j++)
+      for (int j = 0; j < NoRounds; j++)
       {
         for (int i = 0; i < NoTeams; i++)
         {
@@ -461,7 +459,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
       jagsData.Add("days", newDayMx);
       jagsData.Add("goalsScored", newGoalMx);
       jagsData.Add("noMatches", matchNumber);
-      jagsData.Add("noRounds", noRounds);
+      jagsData.Add("noRounds", NoRounds);
       jagsData.Add("noTeams", NoTeams);
       // The full AttackScaleMx is passed unchanged, including rounds beyond the truncated match
       // set.

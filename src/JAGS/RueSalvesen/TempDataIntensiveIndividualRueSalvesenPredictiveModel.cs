@@ -43,8 +43,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 var matches = session.Query<Match>().ToList().Where(g => g.Stage.StageId == Constants.STAGE_ID);
 
                 // Iterate over matches, add teams, if there is some duplication, do not worry, there is no duplication of teams
-                foreach (var match in matches) {
-                    var currentMatch = match;
+                foreach (var currentMatch in matches) {
                     if (!Teams.Contains(currentMatch.HomeTeam)) {
                         Teams.Add(currentMatch.HomeTeam);
                     }
@@ -56,8 +55,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 matches = matches.OrderBy(m => m.DateAndTime);
 
                 // Add matches to matchlist
-                foreach (var match in matches) {
-                    var currentMatch = match;
+                foreach (var currentMatch in matches) {
                     Matches.Add(currentMatch);
                 }
 
@@ -87,8 +85,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                     // match id, column 1 the statistic, so row m means the m-th match by date.
                     Players.Add(new PlayerIndividual { Id = currentPlayer.PlayerId });
                     int i = 0;
-                    foreach (var match in matches) {
-                        var currentMatch = match;
+                    foreach (var currentMatch in matches) {
                         Players.Last().Matches[i, 0] = currentMatch.MatchId;
                         Players.Last().Goals[i, 0] = currentMatch.MatchId;
                         Players.Last().TotalScoringAtt[i, 0] = currentMatch.MatchId;
@@ -100,8 +97,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                                               where pm.Player.PlayerId == currentPlayer.PlayerId
                                               select pm;
 
-                    foreach (var playerMatch in playerMatchesPlayer) {
-                        var currentPlayerMatch = playerMatch;
+                    foreach (var currentPlayerMatch in playerMatchesPlayer) {
                         // The 380 bound assumes the player arrays have at least that many rows; a
                         // season with fewer matches leaves rows whose id column is 0.
                         for (int j = 0; j < 380; j++) {
@@ -113,7 +109,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                                 // The same PlayerMatch can already be in PlayerMatches from the
                                 // stage-wide query, so it may be listed twice and reach lineups
                                 // twice.
-                                PlayerMatches.Add(playerMatch);
+                                PlayerMatches.Add(currentPlayerMatch);
                                 break;
                             }
                         }
@@ -156,8 +152,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
             // by date.
             int currentMatchIndex = 0;
 
-            foreach (var match in Matches) {
-                var currentMatch = match;
+            foreach (var currentMatch in Matches) {
                 int homeIndex = Teams.IndexOf(currentMatch.HomeTeam);
                 int awayIndex = Teams.IndexOf(currentMatch.AwayTeam);
                 // roundNumber counts games played per team, so after the increment it is the team's
@@ -341,10 +336,9 @@ namespace FootballPredictions.JAGS.RueSalvesen {
 
 
         public override JagsData GetSeasonSpecificData() {
-            int trainingSetSize = Constants.SIZE_OF_TRAINING_SET;
             // Matches from the training-set size onward get NaN goals, which JAGS treats as
             // missing and samples as predictions.
-            for (int i = trainingSetSize; i < NoMatches; i++) {
+            for (int i = Constants.SIZE_OF_TRAINING_SET; i < NoMatches; i++) {
                 GoalMx[i, 0] = Double.NaN;
                 GoalMx[i, 1] = Double.NaN;  
             }
@@ -362,12 +356,10 @@ namespace FootballPredictions.JAGS.RueSalvesen {
 
         // Every nth week will include the data of the previous weeks (n being the parameter passed to this function)
         public override JagsData GetMatchSpecificJagsData(int matchNumber) {
-            // The stage's own number of rounds, the columns of DayMx.
-            var days = NoRounds;
             Matrix<double> newGoalMx = new double[matchNumber, 2];
             Matrix<double> newTeamMx = new double[matchNumber, 2];
             Matrix<double> newRoundMx = new double[matchNumber, 2];
-            Matrix<double> newDayMx = new double[NoTeams, days];
+            Matrix<double> newDayMx = new double[NoTeams, NoRounds];
             for (int i = 0; i < matchNumber; i++) {
                 newGoalMx[i, 0] = GoalMx[i, 0];
                 newGoalMx[i, 1] = GoalMx[i, 1];
@@ -382,7 +374,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
             newGoalMx[matchNumber - 1, 0] = Double.NaN;
             newGoalMx[matchNumber - 1, 1] = Double.NaN;
 
-            for (int i = 0; i < days; i++) {
+            for (int i = 0; i < NoRounds; i++) {
                 for (int j = 0; j < NoTeams; j++) {
                     newDayMx[j, i] = DayMx[j, i];          
                 }
@@ -393,7 +385,7 @@ namespace FootballPredictions.JAGS.RueSalvesen {
             data.Add("days", newDayMx);
             data.Add("goalsScored", newGoalMx);
             data.Add("noMatches", matchNumber);
-            data.Add("noRounds", days);
+            data.Add("noRounds", NoRounds);
             data.Add("noTeams", NoTeams);
             // The full scale matrix is passed even though only matchNumber matches are sent.
             data.Add("scale", AttackScaleMx);
