@@ -64,16 +64,16 @@ namespace FootballPredictions.DataHandling
                     // three values add to 1; e.g. odds 2.0, 3.5, 4.0 give 0.5, 0.286, 0.25,
                     // summing to 1.036, and home becomes 0.5/1.036 ≈ 0.483. A match with no odds
                     // for this bookmaker throws KeyNotFoundException.
-                    ComparisonArray[i, 1] = (1/(double)Odds[matchId].HomeOdds)/((1 / (double)Odds[matchId].HomeOdds) + 
-                        (1 / (double)Odds[matchId].DrawOdds) + (1 / (double)Odds[matchId].AwayOdds));
+                    ComparisonArray[i, 1] = (1/Odds[matchId].HomeOdds)/((1 / Odds[matchId].HomeOdds) + 
+                        (1 / Odds[matchId].DrawOdds) + (1 / Odds[matchId].AwayOdds));
 
                     ComparisonArray[i, 2] = prediction.DrawProbability;
-                    ComparisonArray[i, 3] = (1 / (double)Odds[matchId].DrawOdds)/((1 / (double)Odds[matchId].HomeOdds) +
-                        (1 / (double)Odds[matchId].DrawOdds) + (1 / (double)Odds[matchId].AwayOdds));
+                    ComparisonArray[i, 3] = (1 / Odds[matchId].DrawOdds)/((1 / Odds[matchId].HomeOdds) +
+                        (1 / Odds[matchId].DrawOdds) + (1 / Odds[matchId].AwayOdds));
 
                     ComparisonArray[i, 4] = prediction.AwayProbability;
-                    ComparisonArray[i, 5] = (1 / (double)Odds[matchId].AwayOdds) / ((1 / (double)Odds[matchId].HomeOdds) +
-                        (1 / (double)Odds[matchId].DrawOdds) + (1 / (double)Odds[matchId].AwayOdds));
+                    ComparisonArray[i, 5] = (1 / Odds[matchId].AwayOdds) / ((1 / Odds[matchId].HomeOdds) +
+                        (1 / Odds[matchId].DrawOdds) + (1 / Odds[matchId].AwayOdds));
                 }
                 i++;
             }

@@ -23,7 +23,7 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
         /// samples thinned by 3 gives 334. If this differs from the real count, the chain file is
         /// read out of step.
         /// </summary>
-        private int SamplesAfterThinning = (int)Math.Ceiling((double)Constants.SAMPLE_COUNT / (double)Constants.THINNING);
+        private int SamplesAfterThinning = (int)Math.Ceiling((double)Constants.SAMPLE_COUNT / Constants.THINNING);
         
         public JAGSMatchOutputHandler(PredictiveModel model, int matchNumber, Simulation simulation)
         {

@@ -109,8 +109,8 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
             {
                 // The divisor is the total number of thinned draws across chains; for example,
                 // 1000*2/10 = 200.
-                goalsScored[0, i] = (int)Math.Round((((double)goalsScored[0, i]) / (double)(Constants.SAMPLE_COUNT * Constants.CHAINS / Constants.THINNING)));
-                goalsScored[1, i] = (int)Math.Round((((double)goalsScored[1, i]) / (double)(Constants.SAMPLE_COUNT * Constants.CHAINS / Constants.THINNING)));
+                goalsScored[0, i] = (int)Math.Round(goalsScored[0, i] / (double)(Constants.SAMPLE_COUNT * Constants.CHAINS / Constants.THINNING));
+                goalsScored[1, i] = (int)Math.Round(goalsScored[1, i] / (double)(Constants.SAMPLE_COUNT * Constants.CHAINS / Constants.THINNING));
                 probabilities[i, 0] = probabilities[i, 0] / Constants.CHAINS;
                 probabilities[i, 1] = probabilities[i, 1] / Constants.CHAINS;
                 probabilities[i, 2] = probabilities[i, 2] / Constants.CHAINS;

@@ -124,8 +124,8 @@ namespace FootballPredictions.DataHandling.JAGSOutputHandlers
                 // The mean goal count over all chains and samples is rounded to a whole score; for
                 // example, 3000 total goals / (1000*2) = 1.5, which rounds to 2 under banker's
                 // rounding.
-                goalsScored[0, i] = (int)Math.Round((((double)goalsScored[0, i]) / (double)(Constants.SAMPLE_COUNT * Constants.CHAINS)));
-                goalsScored[1, i] = (int)Math.Round((((double)goalsScored[1, i]) / (double)(Constants.SAMPLE_COUNT * Constants.CHAINS)));
+                goalsScored[0, i] = (int)Math.Round(goalsScored[0, i] / (double)(Constants.SAMPLE_COUNT * Constants.CHAINS));
+                goalsScored[1, i] = (int)Math.Round(goalsScored[1, i] / (double)(Constants.SAMPLE_COUNT * Constants.CHAINS));
                 // Every chain adds one probability triple per match, so dividing by CHAINS gives
                 // the mean.
                 probabilities[i, 0] = probabilities[i, 0] / Constants.CHAINS;

@@ -134,12 +134,12 @@ namespace FootballPredictions.JAGS.RueSalvesen
         /// </summary>
         private void InitializeMatrices()
         {
-            TeamMx = (Matrix<double>)new double[NoMatches, 2];
-            GoalMx = (Matrix<double>)new double[NoMatches, 2];
-            RoundMx = (Matrix<double>)new double[NoMatches, 2];
-            DayMx = (Matrix<double>)new double[NoTeams, NoRounds];
-            AttackScaleMx = (Matrix<double>)new double[NoTeams, NoRounds];
-            DefenceScaleMx = (Matrix<double>)new double[NoTeams, NoRounds];
+            TeamMx = new double[NoMatches, 2];
+            GoalMx = new double[NoMatches, 2];
+            RoundMx = new double[NoMatches, 2];
+            DayMx = new double[NoTeams, NoRounds];
+            AttackScaleMx = new double[NoTeams, NoRounds];
+            DefenceScaleMx = new double[NoTeams, NoRounds];
 
             // StartTime is taken from the earliest match, because Matches was filled in date
             // order. With no matches for the stage, First() throws.
@@ -318,14 +318,13 @@ namespace FootballPredictions.JAGS.RueSalvesen
             // × 0.4513 ≈ 0.00358.
             int minutesDenominator = (player.MinutesPlayedSoFar < 90) ? 90 : player.MinutesPlayedSoFar;
             // The integer counters are divided by a double expression, so the division is in
-            // floating point even where the cast sits outside. The pass term casts both operands
-            // explicitly.
-            return (double)(player.GoalsScoredSoFar / (minutesDenominator * 1.4)) * 0.4513 +
-                   (double)(player.ScoringAttSoFar / (minutesDenominator * 14.11)) * 0.045 +
-                   (double)(player.OnTargetScoringAttSoFar / (minutesDenominator * 4.63)) * 0.135 +
-                   (double)(player.TotalThroughBallSoFar / (minutesDenominator * 1.7)) * 0.283 +
-                   (double)(player.TotalAttAssist / (minutesDenominator * 10.52)) * 0.084 +
-                   ((double)player.SuccessfulPassesSoFar / (double)(minutesDenominator * 367)) * 0.0017;
+            // floating point. The pass term divides by an int, so it casts its counter.
+            return (player.GoalsScoredSoFar / (minutesDenominator * 1.4)) * 0.4513 +
+                   (player.ScoringAttSoFar / (minutesDenominator * 14.11)) * 0.045 +
+                   (player.OnTargetScoringAttSoFar / (minutesDenominator * 4.63)) * 0.135 +
+                   (player.TotalThroughBallSoFar / (minutesDenominator * 1.7)) * 0.283 +
+                   (player.TotalAttAssist / (minutesDenominator * 10.52)) * 0.084 +
+                   ((double)player.SuccessfulPassesSoFar / (minutesDenominator * 367)) * 0.0017;
         }
 
         private double CalculatePlayerDefenceContribution(PlayerIndividual player)
@@ -333,10 +332,10 @@ namespace FootballPredictions.JAGS.RueSalvesen
             // The same 90-minute floor as the attack rate keeps the two rates comparable for the
             // same player.
             int minutesDenominator = (player.MinutesPlayedSoFar < 90) ? 90 : player.MinutesPlayedSoFar;
-            return (double)(player.TotalTackle / (minutesDenominator * 18.39)) * 0.319 +
-                   (double)(player.TotalClearance / (minutesDenominator * 30.99)) * 0.19 +
-                   (double)(player.Interception / (minutesDenominator * 15.77)) * 0.373 +
-                   (double)(player.DuelWon / (minutesDenominator * 49.69)) * 0.118;
+            return (player.TotalTackle / (minutesDenominator * 18.39)) * 0.319 +
+                   (player.TotalClearance / (minutesDenominator * 30.99)) * 0.19 +
+                   (player.Interception / (minutesDenominator * 15.77)) * 0.373 +
+                   (player.DuelWon / (minutesDenominator * 49.69)) * 0.118;
         }
 
         private double CalculateLineupAttackContribution(ProbableLineUp lineup, int matchidx)
@@ -478,10 +477,10 @@ namespace FootballPredictions.JAGS.RueSalvesen
         public override JagsData GetMatchSpecificJagsData(int matchNumber)
         {
             
-            var goalMatchMx = (Matrix<double>)new double[matchNumber, 2];
-            var teamMatchMx = (Matrix<double>)new double[matchNumber, 2];
-            var daysMatchMx = (Matrix<double>)new double[NoTeams, NoRounds];
-            var roundMatchMx = (Matrix<double>)new double[matchNumber, 2];
+            Matrix<double> goalMatchMx = new double[matchNumber, 2];
+            Matrix<double> teamMatchMx = new double[matchNumber, 2];
+            Matrix<double> daysMatchMx = new double[NoTeams, NoRounds];
+            Matrix<double> roundMatchMx = new double[matchNumber, 2];
 
             for (int matchCount = 0; matchCount < matchNumber; matchCount++)
             {

@@ -299,7 +299,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
             double score = 0.0;
 
             if (PlayerGoalDictionary.ContainsKey(player))
-                score = ((double)PlayerGoalDictionary[player] / (double)(Math.Max(1, PlayerMinutesPlayedDictionary[player])));
+                score = ((double)PlayerGoalDictionary[player] / Math.Max(1, PlayerMinutesPlayedDictionary[player]));
             else
             {
                 PlayerGoalDictionary.Add(player, 0);

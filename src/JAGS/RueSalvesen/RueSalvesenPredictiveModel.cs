@@ -200,8 +200,8 @@ namespace FootballPredictions.JAGS.RueSalvesen
                     gamesPlayed[awayIndex]     = gamesPlayed[awayIndex] + 1;
 
                     // Add to team matrix
-                    this.TeamMx[matchNo, 0]    = (int)homeIndex + 1;
-                    this.TeamMx[matchNo, 1]    = (int)awayIndex + 1;
+                    this.TeamMx[matchNo, 0]    = homeIndex + 1;
+                    this.TeamMx[matchNo, 1]    = awayIndex + 1;
 
                     // Add to current round matrix
                     this.RoundMx[matchNo, 0]   = gamesPlayed[homeIndex];

@@ -167,12 +167,12 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
     private void InitializeMatrices()
     {
-      TeamMx = (Matrix<double>)new double[NoMatches, 2];
-      GoalMx = (Matrix<double>)new double[NoMatches, 2];
-      RoundMx = (Matrix<double>)new double[NoMatches, 2];
-      DayMx = (Matrix<double>)new double[NoTeams, NoRounds];
+      TeamMx = new double[NoMatches, 2];
+      GoalMx = new double[NoMatches, 2];
+      RoundMx = new double[NoMatches, 2];
+      DayMx = new double[NoTeams, NoRounds];
 
-      AttackScaleMx = (Matrix<double>)new double[NoTeams, NoRounds];
+      AttackScaleMx = new double[NoTeams, NoRounds];
       
       int[] goalsFor = new int[NoTeams];
       int[] goalsAgainst = new int[NoTeams];
@@ -357,7 +357,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
           // Goals count fully, shots count one fifth and passes one twentieth, and the total is
           // divided by minutes. For example, 2 goals, 10 shots, 200 passes and 180 minutes give (2
           // + 2 + 10) / 180 ≈ 0.078.
-          double contribution = (double)(goals + (scoringAttempts / 5.0) + (passes / 20.0)) / Math.Max(1,minutes);
+          double contribution = (goals + (scoringAttempts / 5.0) + (passes / 20.0)) / Math.Max(1,minutes);
           return contribution;
         }
       }
@@ -384,7 +384,7 @@ namespace FootballPredictions.JAGS.RueSalvesen
           // Shots weigh 1/1.5 here, not 1/5 as for players, and minutes come from the 90 stored
           // per match. For example, 3 goals, 15 shots, 900 passes over two matches give (3 + 10 +
           // 45) / 180 ≈ 0.32.
-          double contribution = (double)(goals + (scoringAttempts / 1.5) + (passes / 20.0)) / Math.Max(1,minutes);
+          double contribution = (goals + (scoringAttempts / 1.5) + (passes / 20.0)) / Math.Max(1,minutes);
           return contribution;
         }
       }
@@ -424,10 +424,10 @@ namespace FootballPredictions.JAGS.RueSalvesen
 
     public override JagsData GetMatchSpecificJagsData(int matchNumber)
     {
-      Matrix<double> newGoalMx = (Matrix<double>)new double[matchNumber, 2];
-      Matrix<double> newTeamMx = (Matrix<double>)new double[matchNumber, 2];
-      Matrix<double> newRoundMx = (Matrix<double>)new double[matchNumber, 2];
-      Matrix<double> newDayMx = (Matrix<double>)new double[NoTeams, NoRounds];
+      Matrix<double> newGoalMx = new double[matchNumber, 2];
+      Matrix<double> newTeamMx = new double[matchNumber, 2];
+      Matrix<double> newRoundMx = new double[matchNumber, 2];
+      Matrix<double> newDayMx = new double[NoTeams, NoRounds];
 
       // Only the first matchNumber matches are passed on, so later fixtures are left out of the
       // data entirely.

@@ -239,8 +239,8 @@ namespace FootballPredictions.JAGS.RueSalvesen {
                 }
                 // Goals per minute so far: goals before this match over games played including
                 // this one times 90, e.g. 12 goals, roundNumber 10 gives 12 / 900.
-                var homeGoalRate = totalgoalsscored[homeIndex] / (double)Math.Max(1, roundNumber[homeIndex] * 90);
-                var awayGoalRate = totalgoalsscored[awayIndex] / (double)Math.Max(1, roundNumber[awayIndex] * 90);
+                var homeGoalRate = totalgoalsscored[homeIndex] / Math.Max(1, roundNumber[homeIndex] * 90);
+                var awayGoalRate = totalgoalsscored[awayIndex] / Math.Max(1, roundNumber[awayIndex] * 90);
 
                 // The lineup rating relative to the team's rate; a team with no goals yet gets 1.
                 var homeScale = homeGoalRate == 0 ? 1 : homestartingEleven / homeGoalRate;

@@ -39,7 +39,7 @@ namespace FootballPredictions.Evaluation.Betting.Plots
                           "\\end{axis} \n" +
                           "\\end{tikzpicture}\\newline\\caption{Total bets placed: +" + totalBetsPlaced + "\n" +
                           "Total winnings: " + accumulatedIncome + "\n" +
-                          "Profit: " + (double)accumulatedIncome / totalBetsPlaced + "}% \n" +
+                          "Profit: " + accumulatedIncome / totalBetsPlaced + "}% \n" +
                           "\\label{pgfplots:<ENTER Caption>}% \n" +
                           "\\end{figure}";
                 sw.WriteLine(section);

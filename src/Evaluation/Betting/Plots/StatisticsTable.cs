@@ -312,9 +312,9 @@ namespace FootballPredictions.Evaluation.Betting.Plots
                 AvgDistanceFromDrawOdds[i] = AvgDistanceFromDrawOdds[i] / NumberOfMatches[i];
                 AvgDistanceFromAwayOdds[i] = AvgDistanceFromAwayOdds[i] / NumberOfMatches[i];
 
-                // The casts force floating-point addition of the three bet counts. For 4 home, 1
-                // draw and 3 away bets, the summed odds are divided by 8.0.
-                AvgOddsOnBets[i] = AvgOddsOnBets[i] / ((double)NumberOfHomeBets[i] + (double)NumberOfDrawBets[i] + NumberOfAwayBets[i]);
+                // The summed odds are divided by the number of bets. For 4 home, 1 draw and 3 away
+                // bets, they are divided by 8.
+                AvgOddsOnBets[i] = AvgOddsOnBets[i] / (NumberOfHomeBets[i] + NumberOfDrawBets[i] + NumberOfAwayBets[i]);
                 AvgOddsOnHomeBets[i] = AvgOddsOnHomeBets[i] / NumberOfHomeBets[i];
                 AvgOddsOnDrawBets[i] = AvgOddsOnDrawBets[i] / NumberOfDrawBets[i];
                 AvgOddsOnAwayBets[i] = AvgOddsOnAwayBets[i] / NumberOfAwayBets[i];
